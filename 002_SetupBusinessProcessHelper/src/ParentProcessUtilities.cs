@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System;
+
+namespace SetupBusiness.ProcessHelper
+{
+    /// <summary>
+    /// Field order and count mirror PROCESS_BASIC_INFORMATION so the struct can be passed by ref
+    /// straight to NtQueryInformationProcess; reordering or adding fields breaks the layout.
+    /// </summary>
+    public struct ParentProcessUtilities
+    {
+        // These members must match PROCESS_BASIC_INFORMATION
+        internal IntPtr Reserved1;
+        internal IntPtr PebBaseAddress;
+        internal IntPtr Reserved2_0;
+        internal IntPtr Reserved2_1;
+        internal IntPtr UniqueProcessId;
+        internal IntPtr InheritedFromUniqueProcessId;
+
+        [DllImport("ntdll.dll")]
+        private static extern int NtQueryInformationProcess(IntPtr processHandle, int processInformationClass, ref ParentProcessUtilities processInformation, int processInformationLength, out int returnLength);
+
+        /// <summary>
+        /// Gets the parent process of the current process.
+        /// </summary>
+        /// <returns>An instance of the Process class.</returns>
+        public static Process GetParentProcess()
+        {
+            return GetParentProcess(Process.GetCurrentProcess().Handle);
+        }
+
+        /// <summary>
+        /// Gets the parent process of specified process.
+        /// </summary>
+        /// <param name="id">The process id.</param>
+        /// <returns>An instance of the Process class.</returns>
+        public static Process GetParentProcess(int id)
+        {
+            Process process = Process.GetProcessById(id);
+            return GetParentProcess(process.Handle);
+        }
+
+        /// <summary>
+        /// Gets the parent process of a specified process.
+        /// </summary>
+        /// <param name="handle">The process handle.</param>
+        /// <returns>An instance of the Process class.</returns>
+        public static Process GetParentProcess(IntPtr handle)
+        {
+            var pbi = new ParentProcessUtilities();
+            int returnLength;
+            // Information class 0 is ProcessBasicInformation; the buffer length must equal the
+            // struct size or the call fails with a nonzero NTSTATUS.
+            int status = NtQueryInformationProcess(handle, 0, ref pbi, Marshal.SizeOf(pbi), out returnLength);
+            if (status != 0)
+                throw new Win32Exception(status);
+
+            try
+            {
+                // The parent id may belong to a process that has exited, or its id may have been
+                // reused by an unrelated process.
+                return Process.GetProcessById(pbi.InheritedFromUniqueProcessId.ToInt32());
+            }
+            catch (ArgumentException)
+            {
+                // not found
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// queryModules is a '|'-separated list of main-module file names, compared
+        /// case-insensitively.
+        /// </summary>
+        public static List<string> GetProcessesInUse(string queryModules)
+        {
+            var processesInUse = new List<string>();
+            var allProcesses = Process.GetProcesses();
+            foreach (var i in allProcesses)
+            {
+                // Reading MainModule throws for processes this one cannot open, such as system or
+                // elevated ones; those are silently skipped.
+                try
+                {
+                    foreach (string j in queryModules.Split('|').ToList())
+                    {
+                        if (j.Equals(i.MainModule.ModuleName, StringComparison.OrdinalIgnoreCase))
+                        {
+                            string processNameToDisplay = string.Empty;
+                            if (i.MainWindowTitle.Length > 0)
+                            {
+                                processNameToDisplay = i.MainWindowTitle;
+                            }
+                            else if (!string.IsNullOrEmpty(i.MainModule.FileVersionInfo.ProductName))
+                            {
+                                processNameToDisplay = i.MainModule.FileVersionInfo.ProductName;
+                            }
+                            else
+                            {
+                                processNameToDisplay = i.ProcessName;
+                            }
+                            // Each entry reads as a display name followed by the matched module,
+                            // e.g. "Editor (app.exe)"; duplicates from several instances collapse
+                            // to one entry.
+                            processNameToDisplay += " (" + j + ")";
+                            if (!processesInUse.Contains(processNameToDisplay))
+                            {
+                                processesInUse.Add(processNameToDisplay);
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return processesInUse;
+        }
+
+        /// <summary>
+        /// Matches on process name prefix rather than main module, so every process whose name
+        /// starts with a query name minus its last four characters is killed.
+        /// </summary>
+        public static void KillProcessesInUse(string queryModules)
+        {
+            var allProcesses = Process.GetProcesses();
+            foreach (var i in allProcesses)
+            {
+                foreach (var j in queryModules.Split('|').ToList())
+                {
+                    try
+                    {
+                        // Dropping four characters assumes each entry ends in ".exe", so "app.exe"
+                        // matches "app" and also "apple"; shorter entries throw and are skipped.
+                        if (i.ProcessName.StartsWith(j.Substring(0, j.Length - 4), StringComparison.OrdinalIgnoreCase))
+                        {
+                            i.Kill();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+#pragma warning disable 1591
+namespace SetupBusiness.Core
+{
+    /// <summary>
+    /// Members take implicit values Error=0, Reboot=1, Warning=2, Success=3. Reordering them
+    /// changes those numbers.
+    /// </summary>
+    public enum InstallEventType : int
+    {
+        Error,
+        Reboot,
+        Warning,
+        Success
+    }
+}
+#pragma warning restore 1591

@@ -1,0 +1,9 @@
+namespace SetupBusiness.Core.Managers
+{
+    internal class DownloadManager
+    {
+        public DownloadManager()
+        {
+        }
+    }
+}
