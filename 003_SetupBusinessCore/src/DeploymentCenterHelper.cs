@@ -165,8 +165,8 @@ namespace SetupBusiness.Core {
         }
 
         /// <summary>
-        /// A proxy is enabled only when the "proxyConfig" attribute is present. Server, port and
-        /// user must then also be present, or .Value throws NullReferenceException.
+        /// A proxy is enabled only when the "proxyConfig" attribute is present. Server and port
+        /// must then also be present, or .Value throws NullReferenceException.
         /// </summary>
         internal static void SetProxySettings(System.Xml.Linq.XElement modulesConfig, AutoUpdateConfiguration autoUpdateConfig) {
             if (modulesConfig == null) {
@@ -186,9 +186,10 @@ namespace SetupBusiness.Core {
                 // throws FormatException.
                 proxyConfig.Port = int.Parse(modulesConfig.Attribute("proxyConfig_Port").Value, CultureInfo.InvariantCulture);
 
-                // An empty user leaves Login, Password and Domain unset, so the password and
-                // domain attributes are only read when a user is given.
-                if (modulesConfig.Attribute("proxyConfig_User").Value.Length > 0) {
+                // An absent or empty user (the proxy page writes none without authentication)
+                // leaves Login, Password and Domain unset, so the password and domain attributes
+                // are only read when a user is given.
+                if (modulesConfig.Attribute("proxyConfig_User") != null && modulesConfig.Attribute("proxyConfig_User").Value.Length > 0) {
                     proxyConfig.Login = modulesConfig.Attribute("proxyConfig_User").Value;
                     proxyConfig.Password = modulesConfig.Attribute("proxyConfig_Password").Value;
                     proxyConfig.Domain = modulesConfig.Attribute("proxyConfig_Domain").Value;

@@ -233,7 +233,7 @@ namespace SetupBusiness.Core
 			try
 			{
 				// Initial status
-				this.StatusUpdate.Invoke(this, new StatusUpdateEventArgs(percent: 25, message: Resources.RES_PrepareUpdateList));
+				this.StatusUpdate.Invoke(this, new StatusUpdateEventArgs(percent: 25, text: Resources.RES_PrepareUpdateList));
 
 				appList = this.GetListOfProductsToUpdate(modulesConfig, appList);
 				List<string> groups = this.GetListOfGroupsToUpdate(modulesConfig);
@@ -263,7 +263,7 @@ namespace SetupBusiness.Core
 				this.Log.LogEvent(Resources.RES_ObtainingServiceMetadata);
 
 				// Check for Updates
-				this.StatusUpdate.Invoke(this, new StatusUpdateEventArgs(percent: 50, message: Resources.RES_CheckForAvailableApplications));
+				this.StatusUpdate.Invoke(this, new StatusUpdateEventArgs(percent: 50, text: Resources.RES_CheckForAvailableApplications));
 				this.updateList = this.aupCommMnanager.CheckForApplicationUpdates(this.Licenses, appList);
 
 				// Walks the updates by index and steps x back after a removal, because
@@ -283,7 +283,7 @@ namespace SetupBusiness.Core
 
 				this.Log.LogEvent(Resources.RES_ObtainingUpdates);
 
-				this.StatusUpdate.Invoke(this, new StatusUpdateEventArgs(percent: 75, message: Resources.RES_LoadingAvailableApplications));
+				this.StatusUpdate.Invoke(this, new StatusUpdateEventArgs(percent: 75, text: Resources.RES_LoadingAvailableApplications));
 			}
 			catch
 			{
@@ -744,7 +744,7 @@ namespace SetupBusiness.Core
 				Line = update.Line,
 				Application = update.Application,
 				InstallDir = installLocation,
-				RelativePackagePath = InstallationHelper.GetInstallationVariable(modulesConfig, "RELATIVEPACKAGEPATH", mandatory: true, product: update.Application),
+				RelativePackagePath = InstallationHelper.GetInstallationVariable(modulesConfig, "RELATIVEPACKAGEPATH", isServer: true, application: update.Application),
 				RelativeDayReleasePackagePath = "Upgrade",
 				InstallType = InstallTypeEnum.Update,
 				ExtendedProperties = new Dictionary<string, string>(),
@@ -794,18 +794,18 @@ namespace SetupBusiness.Core
 				// The internalNoRestartNeeded argument is true when RestartNeeded and this
 				// module's reboot flag differ. Until the finally block runs, RestartNeeded still
 				// holds the value from before this module.
-				this.Log.LogInstallEnd(internalDeployment: true, internalNoRestartNeeded: !(this.RestartNeeded == internalNeedToReboot), moduleDescription: InstallationHelper.GetModuleDescription(update), error: string.Empty);
+				this.Log.LogInstallEnd(success: true, reboot: !(this.RestartNeeded == internalNeedToReboot), app: InstallationHelper.GetModuleDescription(update), installError: string.Empty);
 			}
 			catch (Exception ex)
 			{
 				// Even if the deploy is valid on an enclosed installer, vital information can be stored in the inner exceptions
 				if (ex.InnerException == null)
 				{
-					this.Log.LogInstallEnd(internalDeployment: true, internalNoRestartNeeded: !(this.RestartNeeded == internalNeedToReboot), moduleDescription: InstallationHelper.GetModuleDescription(update), error: ex.Message + " | " + ex.StackTrace);
+					this.Log.LogInstallEnd(success: false, reboot: !(this.RestartNeeded == internalNeedToReboot), app: InstallationHelper.GetModuleDescription(update), installError: ex.Message + " | " + ex.StackTrace);
 				}
 				else
 				{
-					this.Log.LogInstallEnd(internalDeployment: true, internalNoRestartNeeded: !(this.RestartNeeded == internalNeedToReboot), moduleDescription: InstallationHelper.GetModuleDescription(update), error: ex.Message + " | " + ex.StackTrace + " || " + ex.InnerException.Message + " | " + ex.InnerException.StackTrace);
+					this.Log.LogInstallEnd(success: false, reboot: !(this.RestartNeeded == internalNeedToReboot), app: InstallationHelper.GetModuleDescription(update), installError: ex.Message + " | " + ex.StackTrace + " || " + ex.InnerException.Message + " | " + ex.InnerException.StackTrace);
 				}
 
 				this.InstallError.Invoke(this, new InstallEventArgs

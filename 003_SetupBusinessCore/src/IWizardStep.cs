@@ -3,7 +3,6 @@ namespace SetupBusiness.Core
     using System;
     using System.Collections.Generic;
     using System.Xml.Linq;
-    using Configurations;
 
     /// <summary>
     /// Structure all methods to execute for each wizard step.

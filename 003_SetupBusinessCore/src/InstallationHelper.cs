@@ -454,7 +454,7 @@ namespace SetupBusiness.Core
                     Match match = Regex.Match(line, @".*<(\w+)>");
                     string tag = string.Empty;
 
-                    foreach (var name in match.Captures)
+                    foreach (var name in match.Groups[1].Captures)
                     {
                         tag = name.ToString().Replace("<", string.Empty).Replace(">", string.Empty);
                     }

@@ -22,9 +22,9 @@ namespace SetupBusiness.Core
                 switch (Thread.CurrentThread.CurrentCulture.LCID)
                 {
                     case 1046: // pt_br
+                        return NativeMethods.Iscultbr;
+
                     case 2070: // pt
-                        // Both Portuguese LCIDs map to the same value, and Iscultbr is never
-                        // returned.
                         return NativeMethods.Iscultpt;
                     
                     case 1034: // spanish (sp)

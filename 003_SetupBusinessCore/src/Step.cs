@@ -9,7 +9,7 @@ namespace SetupBusiness.Core
     /// </summary>
     public class Step
     {
-        private IWizardStep stepUi;
+        private BaseWizardStep stepUi;
 
         /// <summary>
         /// Gets or sets the step sUccessor identifier
@@ -74,7 +74,7 @@ namespace SetupBusiness.Core
             set => stepUi.StepConfigurations = value;
         }
 
-        public IWizardStep StepUi
+        public BaseWizardStep StepUi
         {
             get => stepUi;
             set

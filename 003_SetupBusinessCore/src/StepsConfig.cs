@@ -151,7 +151,7 @@ namespace SetupBusiness.Core
                         DCManager = dcenterManager,
                         DccManager = dccManager,
                         Log = log,
-                        StepUi = userControlTypeInstance
+                        StepUi = (BaseWizardStep)userControlTypeInstance
                     };
 
                     // Every step shares the single plugin instance, which may be null.

@@ -19,8 +19,9 @@ namespace SetupBusiness.Core
 
             // Only Windows NT kernel 6.2 and later 6.x releases pass this check. Without an
             // application manifest, newer Windows reports 6.2 here as well, so those systems also
-            // pass.
-            return version.Platform == PlatformID.Win32NT && version.Version.Major == 6 && version.Version.Minor >= 2;
+            // pass. The Mono runtime, this build's Windows Forms host, is supported too.
+            return (version.Platform == PlatformID.Win32NT && version.Version.Major == 6 && version.Version.Minor >= 2)
+                || Type.GetType("Mono.Runtime") != null;
         }
     }
 }

@@ -1,4 +1,5 @@
 using Drarotro.Hesiod.Core;
+using SetupBusiness.Core;
 using SetupBusiness.Core.Helpers;
 using System;
 using System.Drawing;
@@ -80,7 +81,7 @@ namespace SetupBusiness
                 && !string.IsNullOrEmpty(impersonationPassword))
             {
                 savedPassword = impersonationPassword;
-                txtDominio.Text = Path.Combine(impersonationDomain, impersonationUserName);
+                txtDominio.Text = impersonationDomain + @"\" + impersonationUserName;
                 txtPassword.Text = impersonationPassword;
 
                 // The real password is kept in savedPassword and the box shows only the mask;

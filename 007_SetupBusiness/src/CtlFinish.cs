@@ -141,7 +141,7 @@ namespace SetupBusiness
             {
                 // A missing or malformed events file makes this throw out of EnterStep. DTD
                 // processing is ignored and no resolver is used when it is read.
-                InstallEvents installEvents = GetInstallationEvents(Path.Combine(Application.StartupPath, "InstallationEvents.log"));
+                InstallEvents installEvents = GetInstallationEvents(Path.Combine(Application.StartupPath, "InstallationEvents.Log"));
 
                 foreach (InstallEvent installEvent in installEvents.Events)
                 {
@@ -150,7 +150,7 @@ namespace SetupBusiness
                     // Only non-success events get a message line. It is cut to 63 characters plus
                     // "...", so a 100-character message shows as its first 63 characters followed
                     // by "...".
-                    if (installEvent.Message.Length > 0 && installEvent.EventType != InstallEventType.Sucess)
+                    if (installEvent.Message.Length > 0 && installEvent.EventType != InstallEventType.Success)
                     {
                         if (installEvent.Message.Length > 63)
                             eventDescription += Environment.NewLine + installEvent.Message.Substring(0, 63) + "...";
@@ -172,7 +172,7 @@ namespace SetupBusiness
                             index = grdInstallEvents.Rows.Add(new object[] { Resources.Warning, eventDescription });
                             break;
 
-                        case InstallEventType.Sucess:
+                        case InstallEventType.Success:
                             index = grdInstallEvents.Rows.Add(new object[] { Resources.Sucess, eventDescription });
                             break;
                     }
@@ -205,7 +205,7 @@ namespace SetupBusiness
         {
             // The setup program is copied only for WorkstationOrDrive and AdvancedServer installs.
             // The destination is keyDisk joined under userInstallPath.
-            if (DCManager.InstallType == InstallationType.WorkstationOrDrive || DCManager.InstallType == InstallationType.AdvancedServer)
+            if (DCManager.InstallType == (int)InstallationType.WorkstationOrDrive || DCManager.InstallType == (int)InstallationType.AdvancedServer)
                 InstallationHelper.CopySetupBusiness(Path.Combine(ModulesConfig.Attribute("userInstallPath").Value, ModulesConfig.Attribute("keyDisk").Value), BrandingConfig.PackageName);
 
             if (!UpdateMode)
@@ -456,7 +456,7 @@ namespace SetupBusiness
         private void LinkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // Specify the file path
-            string filePath = Path.Combine(Application.StartupPath, "Installation.log");
+            string filePath = Path.Combine(Application.StartupPath, "Installation.Log");
 
             // Open the log file automatically
             System.Diagnostics.Process.Start("notepad.exe", filePath);

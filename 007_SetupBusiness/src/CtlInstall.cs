@@ -8,9 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
-using Drarotro.CORE.Common;
 using SetupBusiness.Core;
-using SetupBusiness.Core.Dcc;
 using SetupBusiness.Core.Helpers;
 using SetupBusiness.Properties;
 

@@ -91,7 +91,7 @@ namespace SetupBusiness
                                       false);
 
             // 2118 : NERR_DuplicateShare 
-            if (neterr.Equals(NetworkShareHelper.NetError.NERR_DuplicateShare))
+            if (neterr.Equals(NetworkShareHelper.NetError.NetDuplicateShare))
             {
                 // Only one retry, with a second share name. If that name also exists, neterr stays
                 // NERR_DuplicateShare and the duplicate branch reports it.
@@ -108,7 +108,7 @@ namespace SetupBusiness
             // 0 : NERR_Success 
             switch (neterr)
             {
-                case NetworkShareHelper.NetError.NERR_Success:
+                case NetworkShareHelper.NetError.Success:
                     // The setup is copied into the install path only when a share was newly
                     // created. The duplicate branch copies nothing and reuses whatever the
                     // existing share holds.
@@ -117,7 +117,7 @@ namespace SetupBusiness
                     lblShareExplain.Text = Resources.RES_ShareCreated;
                     txtInstallCommand.Text = Path.Combine(ss, cmd);
                     break;
-                case NetworkShareHelper.NetError.NERR_DuplicateShare:
+                case NetworkShareHelper.NetError.NetDuplicateShare:
                     lblShareExplain.Text = String.Format(CultureInfo.InvariantCulture, Resources.RES_ShareDuplicated, shName);
                     // The duplicate message names whichever share name was tried last.
                     txtInstallCommand.Text = Path.Combine(ss, cmd);

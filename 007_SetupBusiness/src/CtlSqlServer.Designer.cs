@@ -194,6 +194,7 @@ namespace SetupBusiness
             resources.ApplyResources(this.txtSqlInstallFolder, "txtSqlInstallFolder");
             this.txtSqlInstallFolder.ForeColor = System.Drawing.Color.DimGray;
             this.txtSqlInstallFolder.Name = "txtSqlInstallFolder";
+            this.txtSqlInstallFolder.TextChanged += new System.EventHandler(this.txtSqlInstallFolder_TextChanged);
             // 
             // cmdBrowseSqlInstallFolder
             // 

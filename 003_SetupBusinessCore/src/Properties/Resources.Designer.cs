@@ -242,7 +242,7 @@ namespace SetupBusiness.Core.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Module {0} {1} was downloaded..
+        ///   Looks up a localized string similar to Module {0} was downloaded..
         /// </summary>
         internal static string RES_DownloadedModule {
             get {
@@ -251,7 +251,7 @@ namespace SetupBusiness.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Downloading module {0} {1}....
+        ///   Looks up a localized string similar to Downloading module {0}....
         /// </summary>
         internal static string RES_DownloadingModule {
             get {
@@ -332,7 +332,7 @@ namespace SetupBusiness.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Installing module {0} {1}....
+        ///   Looks up a localized string similar to Installing module {0}....
         /// </summary>
         internal static string RES_InstallingModule {
             get {

@@ -1,0 +1,2 @@
+# ERP 100 LE: run in the install folder; records the installed version ($1).
+echo "ERP $1" > Apl/ERP.version

@@ -1,0 +1,42 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace SetupBusiness.Tests
+{
+    public class ProcessHelperTests
+    {
+        // Runs SetupBusiness.ProcessHelper.exe as the wizard does and returns what it prints.
+        static string Run(string command, string argument)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SetupBusiness.ProcessHelper.exe");
+            using (var p = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {command} \"{argument}\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
+            }
+        }
+
+        [Fact]
+        public void FindsThenKillsProcessesByModuleName()
+        {
+            // A copy of sleep under a name no other program has (15 characters, the kernel's limit).
+            string name = "sbt" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".exe";
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + ".d")).FullName;
+            File.Copy("/bin/sleep", Path.Combine(dir, name));
+            using (var sleeper = Process.Start(Path.Combine(dir, name), "60"))
+            {
+                Assert.EndsWith($"({name})", Run("GetProcessesInUse", "none.exe|" + name.ToUpperInvariant()).ToLowerInvariant());
+                Run("KillProcessesInUse", "none.exe|" + name);
+                Assert.True(sleeper.WaitForExit(10000));
+                Assert.Equal("", Run("GetProcessesInUse", name));
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void UnknownCommandPrintsError() => Assert.Equal("error", Run("Unknown", "x"));
+    }
+}
