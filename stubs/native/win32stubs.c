@@ -203,7 +203,7 @@ int GetPrivateProfileStringW(const wch *app, const wch *key, const wch *def, wch
     free(path);
     if (f && app && key) {
         fseek(f, 0, SEEK_END);
-        long bytes = ftell(f);
+        long bytes = ftell(f) > 0 ? ftell(f) : 0;
         unsigned char *raw = malloc(bytes + 2);
         rewind(f);
         bytes = fread(raw, 1, bytes, f);

@@ -47,19 +47,9 @@ namespace DeploymentCenter
 
         private static int Main(string[] args)
         {
-            int port = 8731;
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--port")
-                {
-                    port = int.Parse(args[i + 1]);
-                }
-                else if (args[i] == "--catalogue")
-                {
-                    catalogue = Path.GetFullPath(args[i + 1]);
-                }
-            }
-
+            int at = Array.IndexOf(args, "--catalogue"), port = Array.IndexOf(args, "--port");
+            port = port >= 0 && port + 1 < args.Length ? int.Parse(args[port + 1]) : 8731;
+            catalogue = at >= 0 && at + 1 < args.Length ? Path.GetFullPath(args[at + 1]) : null;
             if (catalogue == null)
             {
                 Console.Error.WriteLine("usage: DeploymentCenter.exe [--port <port>] --catalogue <folder>");
@@ -108,14 +98,12 @@ namespace DeploymentCenter
                 {
                     string releaseId = name.Substring(0, name.Length - ".notes.xml".Length);
                     var release = Releases().FirstOrDefault(r => (string)r.Attribute("ReleaseID") == releaseId);
-                    if (release == null)
+                    response.StatusCode = release == null ? 404 : 200;
+                    if (release != null)
                     {
-                        response.StatusCode = 404;
-                        return;
+                        var notes = new XElement("ReleaseNotes", release.Attributes(), release.Nodes());
+                        Send(context, new MemoryStream(Encoding.UTF8.GetBytes(notes.ToString())), File.GetLastWriteTimeUtc(Path.Combine(catalogue, "releases.xml")));
                     }
-
-                    var notes = new XDocument(new XElement("ReleaseNotes", release.Attributes(), release.Nodes()));
-                    Send(context, new MemoryStream(Encoding.UTF8.GetBytes(notes.ToString())), File.GetLastWriteTimeUtc(Path.Combine(catalogue, "releases.xml")));
                 }
                 else if (path.StartsWith("/setup/", StringComparison.OrdinalIgnoreCase))
                 {
@@ -231,37 +219,31 @@ namespace DeploymentCenter
 
         private static bool Is(XElement release, string attribute, string value) => string.Equals((string)release.Attribute(attribute), value, StringComparison.OrdinalIgnoreCase);
 
-        private static void Text(HttpListenerResponse response, string text)
-        {
-            response.ContentType = "text/plain; charset=utf-8";
-            Write(response, Encoding.UTF8.GetBytes(text));
-        }
+        private static void Text(HttpListenerResponse response, string text) => Write(response, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(text));
 
         private static void Xml(HttpListenerResponse response, DataSet data)
         {
             var stream = new MemoryStream();
             data.WriteXml(stream);
-            response.ContentType = "text/xml";
-            Write(response, stream.ToArray());
+            Write(response, "text/xml", stream.ToArray());
         }
 
-        private static void Write(HttpListenerResponse response, byte[] bytes)
+        private static void Write(HttpListenerResponse response, string type, byte[] bytes)
         {
+            response.ContentType = type;
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
         private static void SendFile(HttpListenerContext context, string file)
         {
-            if (!File.Exists(file))
+            context.Response.StatusCode = File.Exists(file) ? 200 : 404;
+            using (var stream = File.Exists(file) ? File.OpenRead(file) : null)
             {
-                context.Response.StatusCode = 404;
-                return;
-            }
-
-            using (var stream = File.OpenRead(file))
-            {
-                Send(context, stream, File.GetLastWriteTimeUtc(file));
+                if (stream != null)
+                {
+                    Send(context, stream, File.GetLastWriteTimeUtc(file));
+                }
             }
         }
 

@@ -44,23 +44,7 @@ namespace Drarotro.AutoUpdate.Core
 namespace Drarotro.AutoUpdate.Core.ServiceContracts
 {
     /// <summary>Where an application's installation stands.</summary>
-    public enum InstallationState
-    {
-        /// <summary>Waiting to be installed.</summary>
-        Pending,
-
-        /// <summary>Being installed.</summary>
-        Installing,
-
-        /// <summary>Installed by the last run.</summary>
-        Installed,
-
-        /// <summary>Already at the latest version.</summary>
-        UpToDate,
-
-        /// <summary>The installation failed.</summary>
-        Error,
-    }
+    public enum InstallationState { Pending, Installing, Installed, UpToDate, Error }
 
     /// <summary>The installation status of one application.</summary>
     public class ApplicationStatus
@@ -124,7 +108,9 @@ namespace Drarotro.AutoUpdate.Core.Communication
 
 namespace Drarotro.AutoUpdate.Core.Products
 {
+    using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Xml.Linq;
     using Drarotro.AutoUpdate.Core.Configuration;
     using Microsoft.Win32;
@@ -143,33 +129,21 @@ namespace Drarotro.AutoUpdate.Core.Products
             var root = new XElement("ServerApps");
             using (var apps = Registry.LocalMachine.OpenSubKey(AutoUpdateRegistry.ApplicationsKeyPath))
             {
-                foreach (string family in apps?.GetSubKeyNames() ?? new string[0])
+                foreach (string path in apps == null ? new string[0] : Paths(apps, 3))
                 {
-                    using (var familyKey = apps.OpenSubKey(family))
+                    using (var key = apps.OpenSubKey(path))
                     {
-                        foreach (string line in familyKey.GetSubKeyNames())
-                        {
-                            using (var lineKey = familyKey.OpenSubKey(line))
-                            {
-                                foreach (string app in lineKey.GetSubKeyNames())
-                                {
-                                    using (var key = lineKey.OpenSubKey(app))
-                                    {
-                                        // Key names may come back lower-cased (Mono): NAME keeps family\line\application as written.
-                                        string[] name = ((key.GetValue("NAME") as string) ?? string.Join("\\", family, line, app)).Split('\\');
-                                        root.Add(new XElement(
-                                            "App",
-                                            new XAttribute("Family", name[0]),
-                                            new XAttribute("Line", name[1]),
-                                            new XAttribute("App", name[2]),
-                                            new XAttribute("Version", key.GetValue("VERSION") ?? "0.0.0"),
-                                            new XAttribute("Description", key.GetValue("DESCRIPTION") ?? app),
-                                            new XAttribute("InstallOrder", key.GetValue("INSTALLORDER") ?? "0"),
-                                            new XAttribute("InstallDir", key.GetValue("INSTALLDIR") ?? string.Empty)));
-                                    }
-                                }
-                            }
-                        }
+                        // Key names may come back lower-cased (Mono): NAME keeps family\line\application as written.
+                        string[] name = ((key.GetValue("NAME") as string) ?? path).Split('\\');
+                        root.Add(new XElement(
+                            "App",
+                            new XAttribute("Family", name[0]),
+                            new XAttribute("Line", name[1]),
+                            new XAttribute("App", name[2]),
+                            new XAttribute("Version", key.GetValue("VERSION") ?? "0.0.0"),
+                            new XAttribute("Description", key.GetValue("DESCRIPTION") ?? name[2]),
+                            new XAttribute("InstallOrder", key.GetValue("INSTALLORDER") ?? "0"),
+                            new XAttribute("InstallDir", key.GetValue("INSTALLDIR") ?? string.Empty)));
                     }
                 }
             }
@@ -178,5 +152,14 @@ namespace Drarotro.AutoUpdate.Core.Products
             Directory.CreateDirectory(folder);
             root.Save(Path.Combine(folder, "ServerAppsList.xml"));
         }
+
+        // The subkey paths (a\b\c) found depth levels under key.
+        private static IEnumerable<string> Paths(RegistryKey key, int depth) => depth == 0 ? new[] { string.Empty } : key.GetSubKeyNames().SelectMany(name =>
+        {
+            using (var sub = key.OpenSubKey(name))
+            {
+                return Paths(sub, depth - 1).Select(path => path.Length == 0 ? name : name + "\\" + path).ToList();
+            }
+        });
     }
 }

@@ -4,15 +4,9 @@ namespace Drarotro.AutoUpdate.Engine.Entities
 {
     using System.Collections.Generic;
 
-    /// <summary>How a release is installed.</summary>
-    public enum InstallTypeEnum
-    {
-        /// <summary>Installed on this machine.</summary>
-        Internal,
-
-        /// <summary>Also kept in the install folder's upgrade folder for the workstations.</summary>
-        Update,
-    }
+    /// <summary>How a release is installed: Internal on this machine; Update also keeps the package in the
+    /// install folder's upgrade folder for the workstations.</summary>
+    public enum InstallTypeEnum { Internal, Update }
 
     /// <summary>The application a release installs and where.</summary>
     public class ApplicationDefinition
@@ -57,47 +51,14 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
     using Drarotro.Hesiod.Core.Cryptography;
     using Microsoft.Win32;
 
-    /// <summary>Kinds of release (ReleaseTypeID).</summary>
-    public enum ReleaseType
-    {
-        /// <summary>A version of an application.</summary>
-        Application = 1,
+    /// <summary>Kinds of release (the ReleaseTypeID number or name): an application's version, a fix over it, a prerequisite.</summary>
+    public enum ReleaseType { Application = 1, SoftwareUpdate = 2, Requisit = 3 }
 
-        /// <summary>A fix applied over an application.</summary>
-        SoftwareUpdate = 2,
-
-        /// <summary>A prerequisite.</summary>
-        Requisit = 3,
-    }
-
-    /// <summary>How a package is set up.</summary>
-    public enum SetupType
-    {
-        /// <summary>On this machine.</summary>
-        Local,
-
-        /// <summary>A single-machine setup.</summary>
-        Unico,
-
-        /// <summary>A network setup.</summary>
-        Rede,
-    }
+    /// <summary>How a package is set up: on this machine, single-machine or network.</summary>
+    public enum SetupType { Local, Unico, Rede }
 
     /// <summary>The deployment engine's states.</summary>
-    public enum AutoUpdateStatus
-    {
-        /// <summary>A release is being installed.</summary>
-        Installing,
-
-        /// <summary>A release was installed.</summary>
-        Installed,
-
-        /// <summary>A release failed.</summary>
-        Error,
-
-        /// <summary>The run is over.</summary>
-        Completed,
-    }
+    public enum AutoUpdateStatus { Installing, Installed, Error, Completed }
 
     /// <summary>Reads release types.</summary>
     public static class ReleaseTypeHelper
@@ -113,33 +74,17 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
         public static SetupType GetSetupType(string setupType) => StatusManager.Parse<SetupType>(setupType);
     }
 
-    /// <summary>A status report.</summary>
+    /// <summary>A status report: state, message, current step, number of steps, date.</summary>
     public class Status
     {
         /// <summary>Creates a report.</summary>
         public Status(AutoUpdateStatus status, string message, int current, int total, string date)
         {
-            State = status;
-            Message = message;
-            Current = current;
-            Total = total;
-            Date = date;
+            Text = string.Join("\t", date, status, current, total, message);
         }
 
-        /// <summary>Gets the state.</summary>
-        public AutoUpdateStatus State { get; }
-
-        /// <summary>Gets the message.</summary>
-        public string Message { get; }
-
-        /// <summary>Gets the current step.</summary>
-        public int Current { get; }
-
-        /// <summary>Gets the number of steps.</summary>
-        public int Total { get; }
-
-        /// <summary>Gets the date as text.</summary>
-        public string Date { get; }
+        /// <summary>Gets the report as a tab-separated line.</summary>
+        public string Text { get; }
     }
 
     /// <summary>Appends status reports to &lt;folder&gt;/Logs/AutoUpdateStatus.log (tab-separated lines).</summary>
@@ -159,7 +104,7 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
             lock (typeof(StatusManager))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
-                File.AppendAllText(file, string.Join("\t", status.Date, status.State, status.Current, status.Total, status.Message) + Environment.NewLine);
+                File.AppendAllText(file, status.Text + Environment.NewLine);
             }
         }
 

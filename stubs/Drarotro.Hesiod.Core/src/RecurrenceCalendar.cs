@@ -6,35 +6,14 @@ namespace Drarotro.Hesiod.Core.RecurrenceCalendar
     using System.Xml;
     using System.Xml.Serialization;
 
-    /// <summary>How a schedule recurs.</summary>
-    public enum RecurrenceCalendarType
-    {
-        /// <summary>Every n days.</summary>
-        DailyRecurrence,
+    /// <summary>How a schedule recurs: every n days, or on given weekdays every n weeks.</summary>
+    public enum RecurrenceCalendarType { DailyRecurrence, WeeklyRecurrence }
 
-        /// <summary>On given weekdays every n weeks.</summary>
-        WeeklyRecurrence,
-    }
+    /// <summary>Whether an event happens once a day (at the start time) or repeatedly between the start and end times.</summary>
+    public enum DailyRecurrenceType { SingleEvent, RecurringEvent }
 
-    /// <summary>How often an event happens on a day it occurs.</summary>
-    public enum DailyRecurrenceType
-    {
-        /// <summary>Once, at the start time.</summary>
-        SingleEvent,
-
-        /// <summary>Repeatedly between the start and end times.</summary>
-        RecurringEvent,
-    }
-
-    /// <summary>When a schedule ends.</summary>
-    public enum EndDateType
-    {
-        /// <summary>Never.</summary>
-        NeverEnds,
-
-        /// <summary>On a given date.</summary>
-        EndByDate,
-    }
+    /// <summary>When a schedule ends: never, or on a given date.</summary>
+    public enum EndDateType { NeverEnds, EndByDate }
 
     /// <summary>A recurring schedule.</summary>
     [XmlInclude(typeof(WeeklyRecurrence))]

@@ -7,18 +7,8 @@ namespace Drarotro.Hesiod.DataModel.Communication.Base
     using System.Reflection;
     using System.Runtime.CompilerServices;
 
-    /// <summary>Which releases an update search returns.</summary>
-    public enum AdoptionLevel
-    {
-        /// <summary>Every release.</summary>
-        All,
-
-        /// <summary>Recommended releases only.</summary>
-        Recommended,
-
-        /// <summary>Critical releases only.</summary>
-        Critical,
-    }
+    /// <summary>Which releases an update search returns: all, recommended only or critical only.</summary>
+    public enum AdoptionLevel { All, Recommended, Critical }
 
     /// <summary>A typed table of string columns whose rows are <typeparamref name="TRow"/>.</summary>
     public abstract class StringTable<TRow> : TypedTableBase<TRow> where TRow : DataRow
@@ -51,9 +41,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Base
     public abstract class StringRow : DataRow
     {
         /// <summary>Creates the row.</summary>
-        protected StringRow(DataRowBuilder builder) : base(builder)
-        {
-        }
+        protected StringRow(DataRowBuilder builder) : base(builder) { }
 
         /// <summary>Gets the column named after the calling property (null when unset).</summary>
         protected string Get([CallerMemberName] string column = null) => this[column] as string;
@@ -92,10 +80,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>The Updates table.</summary>
         public class UpdatesDataTable : StringTable<UpdatesRow>
         {
-            /// <summary>Creates the table.</summary>
-            public UpdatesDataTable() : base("Updates", "ProductID", "ReleaseID", "Family", "Line", "Application", "FullName", "Major", "Minor", "Revision", "InstallOrder", "UpdateType", "Cancelled", "FileCheckSum", "ReleaseTypeID", "SetupType")
-            {
-            }
+            public UpdatesDataTable() : base("Updates", "ProductID", "ReleaseID", "Family", "Line", "Application", "FullName", "Major", "Minor", "Revision", "InstallOrder", "UpdateType", "Cancelled", "FileCheckSum", "ReleaseTypeID", "SetupType") { }
 
             /// <summary>Removes <paramref name="row"/>.</summary>
             public void RemoveUpdatesRow(UpdatesRow row) => Rows.Remove(row);
@@ -104,9 +89,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>A release.</summary>
         public class UpdatesRow : StringRow
         {
-            internal UpdatesRow(DataRowBuilder builder) : base(builder)
-            {
-            }
+            internal UpdatesRow(DataRowBuilder builder) : base(builder) { }
 
             public string ProductID { get => Get(); set => Set(value); }
             public string ReleaseID { get => Get(); set => Set(value); }
@@ -128,18 +111,13 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>The UpdateServers table.</summary>
         public class UpdateServersDataTable : StringTable<UpdateServersRow>
         {
-            /// <summary>Creates the table.</summary>
-            public UpdateServersDataTable() : base("UpdateServers", "ReleaseID", "ServerID", "PackageURL", "PackageNotes")
-            {
-            }
+            public UpdateServersDataTable() : base("UpdateServers", "ReleaseID", "ServerID", "PackageURL", "PackageNotes") { }
         }
 
         /// <summary>Where a release's package and notes are downloaded from.</summary>
         public class UpdateServersRow : StringRow
         {
-            internal UpdateServersRow(DataRowBuilder builder) : base(builder)
-            {
-            }
+            internal UpdateServersRow(DataRowBuilder builder) : base(builder) { }
 
             public string ReleaseID { get => Get(); set => Set(value); }
             public string ServerID { get => Get(); set => Set(value); }
@@ -150,10 +128,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>The UpdateDependencies table.</summary>
         public class UpdateDependenciesDataTable : StringTable<UpdateDependenciesRow>
         {
-            /// <summary>Creates the table.</summary>
-            public UpdateDependenciesDataTable() : base("UpdateDependencies", "ProductID", "ReleaseID", "DepProductID")
-            {
-            }
+            public UpdateDependenciesDataTable() : base("UpdateDependencies", "ProductID", "ReleaseID", "DepProductID") { }
 
             /// <summary>Removes <paramref name="row"/>.</summary>
             public void RemoveUpdateDependenciesRow(UpdateDependenciesRow row) => Rows.Remove(row);
@@ -162,9 +137,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>A release's dependency on another product.</summary>
         public class UpdateDependenciesRow : StringRow
         {
-            internal UpdateDependenciesRow(DataRowBuilder builder) : base(builder)
-            {
-            }
+            internal UpdateDependenciesRow(DataRowBuilder builder) : base(builder) { }
 
             public string ProductID { get => Get(); set => Set(value); }
             public string ReleaseID { get => Get(); set => Set(value); }
@@ -192,18 +165,13 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>The Applications table.</summary>
         public class ApplicationsDataTable : StringTable<ApplicationsRow>
         {
-            /// <summary>Creates the table.</summary>
-            public ApplicationsDataTable() : base("Applications", "Family", "Line", "Application", "Name")
-            {
-            }
+            public ApplicationsDataTable() : base("Applications", "Family", "Line", "Application", "Name") { }
         }
 
         /// <summary>An application.</summary>
         public class ApplicationsRow : StringRow
         {
-            internal ApplicationsRow(DataRowBuilder builder) : base(builder)
-            {
-            }
+            internal ApplicationsRow(DataRowBuilder builder) : base(builder) { }
 
             public string Family { get => Get(); set => Set(value); }
             public string Line { get => Get(); set => Set(value); }
@@ -214,18 +182,13 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>The ProductParameters table.</summary>
         public class ProductParametersDataTable : StringTable<ProductParametersRow>
         {
-            /// <summary>Creates the table.</summary>
-            public ProductParametersDataTable() : base("ProductParameters", "Family", "Line", "ParameterID", "DefaultValue", "SelectedValue")
-            {
-            }
+            public ProductParametersDataTable() : base("ProductParameters", "Family", "Line", "ParameterID", "DefaultValue", "SelectedValue") { }
         }
 
         /// <summary>An installation parameter.</summary>
         public class ProductParametersRow : StringRow
         {
-            internal ProductParametersRow(DataRowBuilder builder) : base(builder)
-            {
-            }
+            internal ProductParametersRow(DataRowBuilder builder) : base(builder) { }
 
             public string Family { get => Get(); set => Set(value); }
             public string Line { get => Get(); set => Set(value); }
@@ -251,10 +214,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>The Applications table.</summary>
         public class ApplicationsDataTable : StringTable<ApplicationsRow>
         {
-            /// <summary>Creates the table.</summary>
-            public ApplicationsDataTable() : base("Applications", "Family", "Application", "Description", "Line", "Major", "Minor", "Revision")
-            {
-            }
+            public ApplicationsDataTable() : base("Applications", "Family", "Application", "Description", "Line", "Major", "Minor", "Revision") { }
 
             /// <summary>Adds an application with its installed version.</summary>
             public ApplicationsRow AddApplicationsRow(string family, string application, string description, string line, string major, string minor, string revision) =>
@@ -264,9 +224,7 @@ namespace Drarotro.Hesiod.DataModel.Communication.Specific
         /// <summary>An installed application.</summary>
         public class ApplicationsRow : StringRow
         {
-            internal ApplicationsRow(DataRowBuilder builder) : base(builder)
-            {
-            }
+            internal ApplicationsRow(DataRowBuilder builder) : base(builder) { }
 
             public string Family { get => Get(); set => Set(value); }
             public string Application { get => Get(); set => Set(value); }
