@@ -9,15 +9,6 @@ namespace SetupBusiness.Tests
 {
     public class PlatformSecurityTests : IDisposable
     {
-        // Mono fixes its registry folder when first used, so it is chosen before any test runs.
-        static PlatformSecurityTests()
-        {
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-            {
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry"));
-            }
-        }
-
         // The key RegistryHelper reads for V100 Executive: SGE100, under Wow6432Node when the
         // registry does not say x86.
         const string Erp = @"SOFTWARE\Wow6432Node\DRAROTRO\SGE100\";
