@@ -114,9 +114,9 @@ namespace SetupBusiness.Erp100Plugin
                             }
                         }
 
-                        // The last segment of the registry key name, for example "SGS900" from a
-                        // name ending in "\SGS900", feeds both GetErpVersion and GetErpPlatform.
-                        var platformKey = ERPbaseRegistryKey.Name.Substring(ERPbaseRegistryKey.Name.LastIndexOf(@"\") + 1);
+                        // The last segment of the probed path, "SGS900" from "Software\DRAROTRO\SGS900\",
+                        // feeds both GetErpVersion and GetErpPlatform (Mono's key Name is lower-cased).
+                        var platformKey = registryKeyValue.TrimEnd('\\').Substring(registryKeyValue.TrimEnd('\\').LastIndexOf(@"\") + 1);
 
                         // A version is reported only when a readable prisecle file exists for the
                         // Default instance. Registry entries without one are not listed.
