@@ -12,11 +12,12 @@ using MmcAction = Microsoft.ManagementConsole.Action;
 
 namespace SetupBusiness.Tests
 {
+    [Collection("Registry")]
     public class HesiodUITests
     {
         class View : IHesiodFormView { public int HelpTopicId => 4711; }
 
-        // Runs show, closing each form it opens from a timer; returns "height:texts" of each form.
+        // Runs show, closing each dialog of 006 it opens from a timer (other tests' windows stay); returns "height:texts" of each form.
         static string ShowAndClose(System.Action show)
         {
             var seen = new List<string>();
@@ -24,7 +25,7 @@ namespace SetupBusiness.Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (var f in Application.OpenForms.Cast<Form>().ToList())
+                    foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Namespace == typeof(Drarotro.Hesiod.UI.CommonDialogs.WarningDialog).Namespace).ToList())
                     {
                         seen.Add(f.Height + ":" + string.Join("|", f.Controls.Cast<Control>().Select(c => c.Text)));
                         f.Close();

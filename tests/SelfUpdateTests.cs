@@ -11,6 +11,7 @@ namespace SetupBusiness.Tests
     // Self-update: the wizard, started through its package, finds a newer setup on the deployment
     // center, downloads it into SetupBusinessUpdate and starts it, and the new setup's wizard
     // copies it over the old package.
+    [Collection("Registry")]
     public class SelfUpdateTests : IDisposable
     {
         readonly string folder = TestEnvironment.NewFolder(), catalogue = TestEnvironment.NewFolder();

@@ -69,14 +69,26 @@ namespace SetupBusiness.Tests
         /// </summary>
         internal static Process StartDeploymentCenter(string catalogue, out int port)
         {
-            port = FreePort();
-            var process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --catalogue \"{2}\"", Path.Combine(BinFolder, "DeploymentCenter.exe"), port, catalogue))
+            // A port taken between FreePort and the server's start ends the server at once: try
+            // another one.
+            for (int attempt = 1; ; attempt++)
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            process.StandardOutput.ReadLine();
-            return process;
+                port = FreePort();
+                var process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --catalogue \"{2}\"", Path.Combine(BinFolder, "DeploymentCenter.exe"), port, catalogue))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                });
+                if (process.StandardOutput.ReadLine() != null)
+                {
+                    return process;
+                }
+
+                if (attempt == 3)
+                {
+                    throw new InvalidOperationException("The deployment center stand-in did not start.");
+                }
+            }
         }
     }
 }

@@ -51,6 +51,8 @@ namespace SetupBusiness.Core {
                     // This sets the process-wide default proxy, so it affects later requests in
                     // the whole process and not just this one.
                     WebRequest.DefaultWebProxy = proxy;
+                    // Mono takes a request's proxy when the request is created, so this one is given it too.
+                    webrequest.Proxy = proxy;
                 }
 
                 ServicePointManager.Expect100Continue = false;

@@ -163,17 +163,18 @@ namespace SetupBusiness
                         // Info events share the warning icon. An event type outside these cases
                         // leaves index at 0, so the MinimumHeight and ReadOnly settings below go
                         // to the first row instead.
+                        case InstallEventType.General: // the install page's failure event
                         case InstallEventType.Error:
-                            index = grdInstallEvents.Rows.Add(new object[] { Resources.Error, eventDescription });
+                            index = grdInstallEvents.Rows.Add(new object[] { Resources.Error.ToBitmap(), eventDescription });
                             break;
 
                         case InstallEventType.Warning:
                         case InstallEventType.Info:
-                            index = grdInstallEvents.Rows.Add(new object[] { Resources.Warning, eventDescription });
+                            index = grdInstallEvents.Rows.Add(new object[] { Resources.Warning.ToBitmap(), eventDescription });
                             break;
 
                         case InstallEventType.Success:
-                            index = grdInstallEvents.Rows.Add(new object[] { Resources.Sucess, eventDescription });
+                            index = grdInstallEvents.Rows.Add(new object[] { Resources.Sucess.ToBitmap(), eventDescription });
                             break;
                     }
 

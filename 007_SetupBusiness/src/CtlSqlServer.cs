@@ -467,7 +467,7 @@ namespace SetupBusiness
                     // WaitOne takes milliseconds, so the probe waits at most 2000 ms for the TCP
                     // handshake; a false result means no connection was accepted within that time,
                     // and the pending connect is dropped when the socket is closed.
-                    connected = socket.BeginConnect(address, port, null, null).AsyncWaitHandle.WaitOne(connectionTimeoutSeconds, true);
+                    connected = socket.BeginConnect(address, port, null, null).AsyncWaitHandle.WaitOne(connectionTimeoutSeconds, true) && socket.Connected;
                     socket.Close();
                 }
 

@@ -1,146 +1,18 @@
-using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Drarotro.Hesiod.UI.Properties;
 
 namespace Drarotro.Hesiod.UI.CommonDialogs
 {
 	/// <summary>
-	/// Error dialog: an error icon, a title, and the message in a details box.
+	/// The warning dialog's layout with an error icon and title: a title, and the message in a
+	/// details box that opens collapsed.
 	/// </summary>
-	public class ErrorDialog : System.Windows.Forms.Form
+	public class ErrorDialog : WarningDialog
 	{
-		private bool isDetailVisible;
-
-		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.TextBox txtDetails;
-		private System.Windows.Forms.Label labelTitle;
-		private System.Windows.Forms.Button btnDetail;
-		private System.Windows.Forms.PictureBox errorPicture;
-		private System.Windows.Forms.Button btnConfirm;
-		
-		/// <summary>
-		/// Opens collapsed at the designer height; the details button shows the message.
-		/// </summary>
-		public ErrorDialog(string errorTitle, string errorMessage)
+		public ErrorDialog(string errorTitle, string errorMessage) : base(errorTitle, errorMessage)
 		{
-			InitializeComponent();
-
-			this.Icon = Resources.RES_ICON_PWS;	
-			labelTitle.Text = errorTitle;
-			txtDetails.Text = errorMessage;
-            errorPicture.Image = SystemIcons.Error.ToBitmap();
+			this.Text = "Error";
+			((PictureBox)this.Controls["errorPicture"]).Image = SystemIcons.Error.ToBitmap();
 		}
-
-		/// <summary>
-		/// btnConfirm has DialogResult Cancel, so ShowDialog returns Cancel.
-		/// </summary>
-		private void btnConfirm_Click(object sender, System.EventArgs e)
-		{
-			this.Close();
-		}
-
-		private void btnDetail_Click(object sender, System.EventArgs e)
-		{
-            RefreshUI();
-		}
-
-        private void RefreshUI()
-        {
-            // Each call toggles the state: 308 pixels high expanded, 122 collapsed.
-            isDetailVisible = !isDetailVisible;
-            if (isDetailVisible)
-            {
-                this.Height = 308;
-                btnDetail.Text = Resources.RES_Details + " < <";
-            }
-            else
-            {
-                this.Height = 122;
-                btnDetail.Text = Resources.RES_Details + " > >";
-            }
-        }
-
-		/// <summary>
-		/// Clean up any resources being used.
-		/// </summary>
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null))
-			{
-				components.Dispose();
-			}
-			base.Dispose(disposing);
-		}
-
-		#region Windows Form Designer generated code
-
-		/// <summary>
-		/// Required method for Designer support.
-		/// </summary>
-		private void InitializeComponent()
-		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ErrorDialog));
-			this.txtDetails = new System.Windows.Forms.TextBox();
-			this.labelTitle = new System.Windows.Forms.Label();
-			this.btnDetail = new System.Windows.Forms.Button();
-			this.errorPicture = new System.Windows.Forms.PictureBox();
-			this.btnConfirm = new System.Windows.Forms.Button();
-			((System.ComponentModel.ISupportInitialize)(this.errorPicture)).BeginInit();
-			this.SuspendLayout();
-			// 
-			// txtDetails
-			// 
-			resources.ApplyResources(this.txtDetails, "txtDetails");
-			this.txtDetails.Name = "txtDetails";
-			this.txtDetails.ReadOnly = true;
-			// 
-			// labelTitle
-			// 
-			resources.ApplyResources(this.labelTitle, "labelTitle");
-			this.labelTitle.Name = "labelTitle";
-			// 
-			// btnDetail
-			// 
-			resources.ApplyResources(this.btnDetail, "btnDetail");
-			this.btnDetail.Name = "btnDetail";
-			this.btnDetail.UseVisualStyleBackColor = true;
-			this.btnDetail.Click += new System.EventHandler(this.btnDetail_Click);
-			// 
-			// errorPicture
-			// 
-			resources.ApplyResources(this.errorPicture, "errorPicture");
-			this.errorPicture.Name = "errorPicture";
-			this.errorPicture.TabStop = false;
-			// 
-			// btnConfirm
-			// 
-			this.btnConfirm.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			resources.ApplyResources(this.btnConfirm, "btnConfirm");
-			this.btnConfirm.Name = "btnConfirm";
-			this.btnConfirm.UseVisualStyleBackColor = true;
-			this.btnConfirm.Click += new System.EventHandler(this.btnConfirm_Click);
-			// 
-			// ErrorDialog
-			// 
-			resources.ApplyResources(this, "$this");
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.Controls.Add(this.btnConfirm);
-			this.Controls.Add(this.errorPicture);
-			this.Controls.Add(this.btnDetail);
-			this.Controls.Add(this.labelTitle);
-			this.Controls.Add(this.txtDetails);
-			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-			this.MaximizeBox = false;
-			this.MinimizeBox = false;
-			this.Name = "ErrorDialog";
-			this.ShowInTaskbar = false;
-			((System.ComponentModel.ISupportInitialize)(this.errorPicture)).EndInit();
-			this.ResumeLayout(false);
-			this.PerformLayout();
-		}
-
-		#endregion
 	}
 }

@@ -1,0 +1,108 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using SetupBusiness.Core;
+using Xunit;
+
+namespace SetupBusiness.Tests
+{
+    /// <summary>The SQL Server page of a server install, and the migration choice of the welcome page that leads to it
+    /// (with the other window tests: libgdiplus is not safe for two UI threads at once).</summary>
+    [Collection("Registry")]
+    public sealed class SqlServerPageTests : System.IDisposable
+    {
+        private readonly string folder = TestEnvironment.NewFolder();
+        private readonly WizardHarness wizard = new WizardHarness(isServer: true, updateMode: false);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        private Step Sql => wizard["sql"];
+
+        private T Get<T>(string name) => Pages.Get<T>(Sql.StepUi, name);
+
+        [Fact]
+        public void NewInstanceChecksAndStoresItsFolders()
+        {
+            Pages.Enter(Sql);
+            TextBox install = Get<TextBox>("txtSqlInstallFolder"), data = Get<TextBox>("txtDataFolder");
+            Label status = Get<Label>("lblStatus");
+            Assert.Equal(new[] { @"C:\Program Files\Microsoft SQL Server", Pages.Text("RES_SqlDefaultDataFolder") }, new[] { install.Text, data.Text });
+            Assert.True(Sql.CanExitStep(true));
+
+            data.Text = Path.Combine(folder, "none");
+            Assert.False(Sql.CanExitStep(true));
+            Assert.Equal(Pages.Text("RES_SqlInvalidSqlDataFolder"), status.Text);
+            data.Text = folder;
+            install.Text = Path.Combine(folder, "none");
+            Assert.Equal(install.Text, Sql.StepConfigurations["SqlInstallForder"]);
+            Assert.False(Sql.CanExitStep(true));
+            Assert.Equal(Pages.Text("RES_SqlInvalidSqlInstallFolder"), status.Text);
+
+            install.Text = folder;
+            Assert.True(Sql.CanExitStep(true));
+            var stored = new[] { "SelectedSqlServer", "SelectedSqlServerUserName", "SqlInstallForder", "SqlDataFolder", "SqlServerConnectionSuccessfull" };
+            Assert.Equal(new object[] { @".\PRIEXPRESS100", "sa", folder, folder, true }, stored.Select(k => Sql.StepConfigurations[k]));
+            Assert.False(Sql.StepConfigurations.ContainsKey("AvoidProductsToDownload"));
+        }
+
+        [Fact]
+        public void ExistingInstanceIsProbedAndEndsWithItsMessage()
+        {
+            Pages.Enter(Sql);
+            Get<ComboBox>("cmbInstallType").SelectedIndex = 1;
+            TextBox server = Get<TextBox>("txtServerName");
+            Label status = Get<Label>("lblStatus");
+
+            // A name that does not resolve is not found; where something takes the connection but no SQL Server
+            // answers, the login fails.
+            server.Text = "no-such-server.invalid";
+            Assert.False(Sql.CanExitStep(true));
+            Assert.Equal(Pages.Text("RES_SqlConnectionTest"), status.Text);
+            Ui.WaitFor(() => status.Text == Pages.Text("RES_SqlServerNotFound"));
+            var listener = new TcpListener(IPAddress.Loopback, 1433);
+            listener.Start();
+            Task.Run(() => { try { for (;;) { listener.AcceptTcpClient().Close(); } } catch { } });
+            try
+            {
+                server.Text = "127.0.0.1";
+                Assert.False(Sql.CanExitStep(true));
+                Ui.WaitFor(() => status.Text.StartsWith(Pages.Text("RES_ConnectionFailed")));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+
+            Assert.Equal(0, wizard.Proceeded);
+            Assert.False(Sql.StepConfigurations.ContainsKey("SqlServerConnectionSuccessfull"));
+            Assert.True(wizard.UiStates.Last().CanProceed);
+        }
+
+        [Fact]
+        public void PreviousVersionTakesTheSqlPageFirstThenGoesToDownload()
+        {
+            Step welcome = wizard["welcome"];
+            var version = new ProductVersion { Name = "ERP 9", InstallType = "1", InstallConfigPath = folder, ServerName = @".\PRIEXPRESS100", ServerUserName = "sa", ServerUserPassword = "Secret1" };
+            var types = Pages.Get<ComboBox>(welcome.StepUi, "cmbTipoInstalacao");
+            types.Items.AddRange(new object[] { "Server", version });
+            types.SelectedIndex = 1;
+            Pages.Get<TextBox>(welcome.StepUi, "txtPastaInstalacao").Text = folder;
+            Assert.False(welcome.CanExitStep(true));
+            Assert.Same(Sql, wizard.Shown.Single());
+            Assert.Equal("1", (string)wizard.Products.Attribute("userInstallType"));
+
+            // As FrmMain shows it: with the welcome page's settings, returning to the welcome page when done.
+            Sql.StepConfigurations = welcome.StepConfigurations;
+            Pages.Enter(Sql);
+            Get<TextBox>("txtSqlPassword").Text = "Secret1";
+            Get<TextBox>("txtSqlInstallFolder").Text = Get<TextBox>("txtDataFolder").Text = folder;
+            Assert.True(Sql.CanExitStep(true));
+            Assert.Equal(folder, (string)wizard.Products.Attribute("previousInstallConfigDir"));
+            welcome.EnterStep();
+            Assert.Equal(new[] { Sql, wizard["download"] }, wizard.Shown);
+        }
+    }
+}
