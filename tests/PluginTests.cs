@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SetupBusiness.Tests
 {
+    [Collection("Registry")]
     public class PluginTests : IDisposable
     {
         // The plug-in probes the first key; 004 reads PERCURSOCONFIG under the second (Wow6432Node: this
