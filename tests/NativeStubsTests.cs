@@ -9,6 +9,7 @@ namespace SetupBusiness.Tests
 {
     // The jobs that reach Windows' own DLLs, run under Mono through libwin32stubs.so, and the
     // setup package stand-in SetupBusinessSetup.exe.
+    [Collection("Registry")]
     public class NativeStubsTests : IDisposable
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;

@@ -266,6 +266,40 @@ namespace SetupBusiness.Tests
         }
 
         [Fact]
+        public void NetworkShareSharesTheInstallFolderOnlyAfterAnInstallThatDidNotFail()
+        {
+            string install = TestEnvironment.NewFolder(), shares = Path.Combine(install, "shares");
+            Directory.CreateDirectory(Path.Combine(install, "ERP100"));
+            Environment.SetEnvironmentVariable("WIN32STUBS_SHARES", shares);
+            try
+            {
+                var wizard = new WizardHarness(true, false, configure: p =>
+                {
+                    p.SetAttributeValue("userInstallType", 0);
+                    p.SetAttributeValue("userInstallPath", install);
+                    p.SetAttributeValue("userInstallOutcome", "NOK");
+                });
+                Ui.Enter(wizard, "networkshare");
+                Assert.Equal(1, wizard.Proceeded);
+                Assert.False(File.Exists(shares));
+
+                wizard.Products.SetAttributeValue("userInstallOutcome", "OK");
+                Step share = Ui.Enter(wizard, "networkshare");
+                Assert.Equal(1, wizard.Proceeded);
+                Assert.Equal($"Ixriren\t{install}\n", File.ReadAllText(shares));
+                Assert.Equal(Res.RES_ShareCreated, Ui.Find<Label>(share.StepUi, "lblShareExplain").Text);
+                Assert.Equal(Path.Combine($@"\\{Environment.MachineName}\Ixriren", "ERP100", "SetupBusinessSetup.exe"), Ui.Find<TextBox>(share.StepUi, "txtInstallCommand").Text);
+                // The setup (the program's parent) is copied into the shared folder.
+                Assert.True(File.Exists(Path.Combine(install, "ERP100", "SetupBusinessSetup.exe")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WIN32STUBS_SHARES", null);
+                Directory.Delete(install, true);
+            }
+        }
+
+        [Fact]
         public void ProxyStoresItsSettingsAndTheConnectivityCheckGoesThroughThem()
         {
             // A proxy on loopback that records each request head and asks for Basic credentials when told to.
