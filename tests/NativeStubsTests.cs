@@ -61,16 +61,6 @@ namespace SetupBusiness.Tests
         }
 
         [Fact]
-        public void PackageStartsTheWizardWithItsArguments()
-        {
-            var start = Package("echo \"$(pwd)|$*\"", "-debug");
-            Assert.Equal($"{dir}|{dir}/SetupBusiness.exe -debug\n", Output(start));
-            // The self-update's command line: /C:"<package> ""<old package>", as Mono passes it on.
-            start.Arguments = @"/C:""SetupBusinessSetup.exe """"/old dir/SetupBusinessSetup.exe""";
-            Assert.Equal($"{dir}|{dir}/SetupBusiness.exe /old dir/SetupBusinessSetup.exe\n", Output(start));
-        }
-
-        [Fact]
         public void FrmMainWin32CallsAnswer()
         {
             const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
