@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using SetupBusiness.Core;
 using Xunit;
+using Res = SetupBusiness.Properties.Resources;
 
 namespace SetupBusiness.Tests
 {
@@ -17,29 +18,33 @@ namespace SetupBusiness.Tests
         private readonly string folder = TestEnvironment.NewFolder();
         private readonly WizardHarness wizard = new WizardHarness(isServer: true, updateMode: false);
 
-        public void Dispose() => Directory.Delete(folder, true);
+        public void Dispose()
+        {
+            Ui.CloseHosts();
+            Directory.Delete(folder, true);
+        }
 
         private Step Sql => wizard["sql"];
 
-        private T Get<T>(string name) => Pages.Get<T>(Sql.StepUi, name);
+        private T Get<T>(string name) where T : Control => Ui.Find<T>(Sql.StepUi, name);
 
         [Fact]
         public void NewInstanceChecksAndStoresItsFolders()
         {
-            Pages.Enter(Sql);
+            Ui.Enter(wizard, "sql");
             TextBox install = Get<TextBox>("txtSqlInstallFolder"), data = Get<TextBox>("txtDataFolder");
             Label status = Get<Label>("lblStatus");
-            Assert.Equal(new[] { @"C:\Program Files\Microsoft SQL Server", Pages.Text("RES_SqlDefaultDataFolder") }, new[] { install.Text, data.Text });
+            Assert.Equal(new[] { @"C:\Program Files\Microsoft SQL Server", Res.RES_SqlDefaultDataFolder }, new[] { install.Text, data.Text });
             Assert.True(Sql.CanExitStep(true));
 
             data.Text = Path.Combine(folder, "none");
             Assert.False(Sql.CanExitStep(true));
-            Assert.Equal(Pages.Text("RES_SqlInvalidSqlDataFolder"), status.Text);
+            Assert.Equal(Res.RES_SqlInvalidSqlDataFolder, status.Text);
             data.Text = folder;
             install.Text = Path.Combine(folder, "none");
             Assert.Equal(install.Text, Sql.StepConfigurations["SqlInstallForder"]);
             Assert.False(Sql.CanExitStep(true));
-            Assert.Equal(Pages.Text("RES_SqlInvalidSqlInstallFolder"), status.Text);
+            Assert.Equal(Res.RES_SqlInvalidSqlInstallFolder, status.Text);
 
             install.Text = folder;
             Assert.True(Sql.CanExitStep(true));
@@ -51,7 +56,7 @@ namespace SetupBusiness.Tests
         [Fact]
         public void ExistingInstanceIsProbedAndEndsWithItsMessage()
         {
-            Pages.Enter(Sql);
+            Ui.Enter(wizard, "sql");
             Get<ComboBox>("cmbInstallType").SelectedIndex = 1;
             TextBox server = Get<TextBox>("txtServerName");
             Label status = Get<Label>("lblStatus");
@@ -60,8 +65,8 @@ namespace SetupBusiness.Tests
             // answers, the login fails.
             server.Text = "no-such-server.invalid";
             Assert.False(Sql.CanExitStep(true));
-            Assert.Equal(Pages.Text("RES_SqlConnectionTest"), status.Text);
-            Ui.WaitFor(() => status.Text == Pages.Text("RES_SqlServerNotFound"));
+            Assert.Equal(Res.RES_SqlConnectionTest, status.Text);
+            Ui.WaitFor(() => status.Text == Res.RES_SqlServerNotFound);
             var listener = new TcpListener(IPAddress.Loopback, 1433);
             listener.Start();
             Task.Run(() => { try { for (;;) { listener.AcceptTcpClient().Close(); } } catch { } });
@@ -69,7 +74,7 @@ namespace SetupBusiness.Tests
             {
                 server.Text = "127.0.0.1";
                 Assert.False(Sql.CanExitStep(true));
-                Ui.WaitFor(() => status.Text.StartsWith(Pages.Text("RES_ConnectionFailed")));
+                Ui.WaitFor(() => status.Text.StartsWith(Res.RES_ConnectionFailed));
             }
             finally
             {
@@ -86,17 +91,17 @@ namespace SetupBusiness.Tests
         {
             Step welcome = wizard["welcome"];
             var version = new ProductVersion { Name = "ERP 9", InstallType = "1", InstallConfigPath = folder, ServerName = @".\PRIEXPRESS100", ServerUserName = "sa", ServerUserPassword = "Secret1" };
-            var types = Pages.Get<ComboBox>(welcome.StepUi, "cmbTipoInstalacao");
+            var types = Ui.Find<ComboBox>(welcome.StepUi, "cmbTipoInstalacao");
             types.Items.AddRange(new object[] { "Server", version });
             types.SelectedIndex = 1;
-            Pages.Get<TextBox>(welcome.StepUi, "txtPastaInstalacao").Text = folder;
+            Ui.Find<TextBox>(welcome.StepUi, "txtPastaInstalacao").Text = folder;
             Assert.False(welcome.CanExitStep(true));
             Assert.Same(Sql, wizard.Shown.Single());
             Assert.Equal("1", (string)wizard.Products.Attribute("userInstallType"));
 
             // As FrmMain shows it: with the welcome page's settings, returning to the welcome page when done.
             Sql.StepConfigurations = welcome.StepConfigurations;
-            Pages.Enter(Sql);
+            Ui.Enter(wizard, "sql");
             Get<TextBox>("txtSqlPassword").Text = "Secret1";
             Get<TextBox>("txtSqlInstallFolder").Text = Get<TextBox>("txtDataFolder").Text = folder;
             Assert.True(Sql.CanExitStep(true));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Resources;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Drarotro.Hesiod.Cryptography300;
@@ -12,29 +11,10 @@ using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
 using SetupBusiness.Core;
 using Xunit;
+using Res = SetupBusiness.Properties.Resources;
 
 namespace SetupBusiness.Tests
 {
-    /// <summary>The wizard pages' private fields and the program's texts, for the tests.</summary>
-    internal static class Pages
-    {
-        private static readonly ResourceManager Texts = new ResourceManager("SetupBusiness.Properties.Resources", typeof(CtlSqlServer).Assembly);
-
-        /// <summary>The page's control (or field) of that name.</summary>
-        internal static T Get<T>(object page, string name) => (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
-
-        /// <summary>The program's text of that name.</summary>
-        internal static string Text(string name) => Texts.GetString(name);
-
-        /// <summary>Enters the step with a window handle for its BeginInvoke calls but no form, which another test
-        /// closing every open form could close.</summary>
-        internal static void Enter(Step step)
-        {
-            step.StepUi.CreateControl();
-            step.EnterStep();
-        }
-    }
-
     /// <summary>
     /// A workstation (FrmMain's steps with isServer false) over a share folder filled as a server install leaves
     /// it, with the service account, the local AWS/AUC versions and the installed modules put back when done.
@@ -79,6 +59,7 @@ namespace SetupBusiness.Tests
 
         public void Dispose()
         {
+            Ui.CloseHosts();
             restore.ForEach(a => a());
             Directory.Delete(share, true);
             Directory.Delete(local, true);
@@ -91,19 +72,19 @@ namespace SetupBusiness.Tests
             var wizard = Workstation();
             Step step = wizard["dcccredentials"];
             step.EnterStep();
-            TextBox user = Pages.Get<TextBox>(step.StepUi, "txtDominio"), password = Pages.Get<TextBox>(step.StepUi, "txtPassword");
-            Label warning = Pages.Get<Label>(step.StepUi, "lblWarning");
+            TextBox user = Ui.Find<TextBox>(step.StepUi, "txtDominio"), password = Ui.Find<TextBox>(step.StepUi, "txtPassword");
+            Label warning = Ui.Find<Label>(step.StepUi, "lblWarning");
             Assert.Equal(@"DOMAIN\installer", user.Text);
-            Assert.Equal(Pages.Get<string>(step.StepUi, "passwordMask"), password.Text);
+            Assert.Equal(typeof(CtlDccCredentials).GetField("passwordMask", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(step.StepUi), password.Text);
             Assert.True(step.CanExitStep(true));
 
             password.Text = "wrong";
             Assert.False(step.CanExitStep(true));
-            Assert.StartsWith(string.Format(Pages.Text("RES_UnableToLoginInShare"), Environment.NewLine, string.Empty), warning.Text);
+            Assert.StartsWith(string.Format(Res.RES_UnableToLoginInShare, Environment.NewLine, string.Empty), warning.Text);
             Assert.Contains(@"bad password for DOMAIN\installer", warning.Text);
             user.Text = "admin";
             Assert.False(step.CanExitStep(true));
-            Assert.Equal(Pages.Text("RES_ValidateDomainUser"), warning.Text);
+            Assert.Equal(Res.RES_ValidateDomainUser, warning.Text);
 
             user.Text = @"DOMAIN\admin";
             password.Text = "Admin2024!";
@@ -120,8 +101,8 @@ namespace SetupBusiness.Tests
             var wizard = Workstation();
             Step credentials = wizard["dcccredentials"];
             credentials.EnterStep();
-            Pages.Get<TextBox>(credentials.StepUi, "txtDominio").Text = @"DOMAIN\installer";
-            Pages.Get<TextBox>(credentials.StepUi, "txtPassword").Text = "Install2024!";
+            Ui.Find<TextBox>(credentials.StepUi, "txtDominio").Text = @"DOMAIN\installer";
+            Ui.Find<TextBox>(credentials.StepUi, "txtPassword").Text = "Install2024!";
             Assert.True(credentials.CanExitStep(true));
             credentials.ExitStep();
             var progress = new List<int>();
@@ -129,14 +110,14 @@ namespace SetupBusiness.Tests
 
             // The download page searches: ERP and ADM are licensed and in the share, REP is not licensed, the
             // other family is not chosen; the share's AWS (3.1.0) is newer than this one's, its AUC is not.
-            Pages.Enter(wizard["download"]);
+            Ui.Enter(wizard, "download");
             Ui.WaitFor(() => wizard.Proceeded == 1);
             Assert.Equal(3, wizard.DccManager.UpdateCount);
             Assert.Equal(new[] { "ADM True", "ERP True", "OTH False", "REP False" }, wizard.DccManager.apps.Key.Select(a => a.App + " " + a.Install).OrderBy(a => a));
 
             // The install page installs them (the AWS/AUC found here are left to the service) and keeps the
             // account; starting the service at the end fails here, where Mono has no service manager.
-            Pages.Enter(wizard["install"]);
+            Ui.Enter(wizard, "install");
             Ui.WaitFor(() => wizard.Proceeded == 2);
             Assert.Equal(new[] { 100, 100, 0, 33 }, progress); // each search, then each module (of the 3 counted)
             Assert.Equal(new[] { "ADM 10.0.2", "ERP 10.0.2" }, new[] { "ADM", "ERP" }.Select(a => File.ReadAllText(Path.Combine(local, "Apl", a + ".txt"))));
@@ -159,11 +140,11 @@ namespace SetupBusiness.Tests
 
             // Neither AWS nor AUC is here: the search counts both and stops; the install begins with AWS's
             // setup from the share, stopping the service first, which ends here (no service manager).
-            Pages.Enter(wizard["download"]);
+            Ui.Enter(wizard, "download");
             Ui.WaitFor(() => wizard.Proceeded == 1);
             Assert.Equal(2, wizard.DccManager.UpdateCount);
             Assert.Null(wizard.DccManager.apps.Key);
-            Pages.Enter(wizard["install"]);
+            Ui.Enter(wizard, "install");
             Ui.WaitFor(() => wizard.Proceeded == 2);
             Assert.Equal("0 " + SetupBusiness.Core.Properties.Resources.RES_AWSName, progress.Last());
             Assert.Equal(NoServiceManager, wizard.Log.StatusEvents.Events.Single().Message);
