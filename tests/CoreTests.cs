@@ -267,5 +267,29 @@ namespace SetupBusiness.Tests
             modules.SetAttributeValue("proxyConfig_Port", "x");
             Assert.Throws<FormatException>(() => DeploymentCenterHelper.SetProxySettings(modules, config));
         }
+
+        [Fact]
+        public void ServiceHelperStopsAndStartsARecordedServiceAndLeavesAnUnknownOneAlone()
+        {
+            string services = Environment.GetEnvironmentVariable("WIN32STUBS_SERVICES"), record = Path.Combine(services, "SbtService");
+            Directory.CreateDirectory(services);
+            File.WriteAllText(record, "Running");
+            try
+            {
+                ServiceHelper.ShutDownService("SbtService");
+                Assert.Equal("Stopped", File.ReadAllText(record));
+                ServiceHelper.StartService("SbtService");
+                Assert.Equal("Running", File.ReadAllText(record));
+
+                Assert.False(ServiceHelper.ExistsService("SbtNoService"));
+                ServiceHelper.ShutDownService("SbtNoService");
+                ServiceHelper.StartService("SbtNoService");
+                Assert.False(File.Exists(Path.Combine(services, "SbtNoService")));
+            }
+            finally
+            {
+                File.Delete(record);
+            }
+        }
     }
 }

@@ -111,28 +111,40 @@ namespace SetupBusiness.Tests
             Assert.False(HttpHelper.CheckConnectivity(new XElement("productsConfig", new XAttribute("deploymentCenterService", $"http://127.0.0.1:{TestEnvironment.FreePort()}/DeploymentCenter/Service.svc"))));
         }
 
-        [Fact]
-        public void SearchFindsTheNewerReleasesAndDownloadsAllButTheAvoidedOnes()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SearchFindsTheNewerReleasesAndDownloadsAllButTheAvoidedOnes(bool windowsFolder)
         {
-            string family = dc.Family + "S", downloads = TestEnvironment.NewFolder();
+            // A folder as the welcome page gives it (drive letter, backslashes) lies under the current folder here.
+            string family = dc.Family + "S", work = TestEnvironment.NewFolder(), current = Environment.CurrentDirectory;
+            string downloads = windowsFolder ? @"C:\Program Files\Ixriren\Downloads" : Path.Combine(work, "Downloads");
+            Environment.CurrentDirectory = work;
             using (var key = Registry.LocalMachine.CreateSubKey(DeploymentCenterFixture.ServerKey + @"\Applications\" + family + @"\LE\APP"))
             {
                 key.SetValue("VERSION", "1.0.1");
             }
 
-            var manager = Search(Modules(family, "APP", "ADM", "OTH"), downloads);
-            Assert.Equal(3, manager.UpdateCount);
-            Assert.Equal(1, manager.RemoveProductsFromDownloadAndInstall(new List<string> { "gamma", "none" }));
-            Assert.Equal(2, manager.UpdateCount);
+            try
+            {
+                var manager = Search(Modules(family, "APP", "ADM", "OTH"), downloads);
+                Assert.Equal(3, manager.UpdateCount);
+                Assert.Equal(1, manager.RemoveProductsFromDownloadAndInstall(new List<string> { "gamma", "none" }));
+                Assert.Equal(2, manager.UpdateCount);
 
-            manager.DownloadUpdates();
-            var done = events.Cast<DownloadEventArgs>().OrderBy(e => e.ReleaseId).ToList();
-            Assert.Equal(new[] { family + "-ADM-1.0.1", family + "-APP-1.0.2" }, done.Select(e => e.ReleaseId));
-            Assert.All(done, e => Assert.True(e.PackagedDownloaded && e.NotesDownloaded));
-            Assert.Equal(Path.Combine(downloads, family, "LE", "APP", "1.0.2"), done[1].LocalDownloadPath);
-            Assert.Equal("small", File.ReadAllText(Path.Combine(done[1].LocalDownloadPath, done[1].PackageFileName)));
-            Assert.Equal("/bin/sh", (string)XDocument.Load(Path.Combine(done[1].LocalDownloadPath, done[1].NotesFileName)).Root.Element("CommandLine"));
-            Directory.Delete(downloads, true);
+                manager.DownloadUpdates();
+                var done = events.Cast<DownloadEventArgs>().OrderBy(e => e.ReleaseId).ToList();
+                Assert.Equal(new[] { family + "-ADM-1.0.1", family + "-APP-1.0.2" }, done.Select(e => e.ReleaseId));
+                Assert.All(done, e => Assert.True(e.PackagedDownloaded && e.NotesDownloaded));
+                Assert.Equal(Path.Combine(downloads, family, "LE", "APP", "1.0.2"), done[1].LocalDownloadPath);
+                Assert.Equal("small", File.ReadAllText(Path.Combine(done[1].LocalDownloadPath, done[1].PackageFileName)));
+                Assert.Equal("/bin/sh", (string)XDocument.Parse(File.ReadAllText(Path.Combine(done[1].LocalDownloadPath, done[1].NotesFileName))).Root.Element("CommandLine"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Process.Start("rm", "-rf " + work).WaitForExit(); // Directory.Delete maps the names with '\'
+            }
         }
 
         [Fact]

@@ -187,11 +187,11 @@ namespace SetupBusiness.Tests
                 Ui.Enter(wizard, "install");
                 Ui.WaitFor(() => wizard.Proceeded == 2);
 
-                // Mono's service manager throws where the Windows service is stopped, before the licence check.
+                // The deployment center stand-in licenses nothing: the configuration step refuses.
                 Assert.Equal("NOK", (string)wizard.Products.Attribute("userInstallOutcome"));
-                Assert.Contains("ServiceController", File.ReadAllText(Path.Combine(TestEnvironment.BinFolder, "Installation.Log")));
+                Assert.DoesNotContain("not implemented", File.ReadAllText(Path.Combine(TestEnvironment.BinFolder, "Installation.Log")));
                 var events = XDocument.Load(Path.Combine(TestEnvironment.BinFolder, "InstallationEvents.Log")).Descendants("InstallEvent").ToList();
-                Assert.Contains(events, e => (string)e.Element("Message") == new NotImplementedException().Message);
+                Assert.Contains(events, e => (string)e.Element("Message") == SetupBusiness.Core.Properties.Resources.RES_LicenseInvalidProduct);
 
                 Step finish = Ui.Enter(wizard, "finish");
                 Assert.Equal(Res.RES_InstallErrors, Ui.Find<Label>(finish.StepUi, "lblFinishHeader").Text);
@@ -231,6 +231,17 @@ namespace SetupBusiness.Tests
                 Assert.Equal(Res.RES_InstallEnded, Ui.Find<Label>(finish.StepUi, "lblFinishHeader").Text);
                 Assert.Single(Ui.Find<DataGridView>(finish.StepUi, "grdInstallEvents").Rows);
                 Assert.Equal(0, InstallationHelper.GetSetupBusinessSelectedOption(option, true));
+
+                // The log link opens Installation.Log in notepad.exe (the stand-in beside the program); the page stays.
+                string log = Path.Combine(TestEnvironment.BinFolder, "Installation.Log");
+                wizard.Log.WriteToFile(log);
+                var link = Ui.Find<LinkLabel>(finish.StepUi, "lnkLog");
+                typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                string CommandLine(Process p) { try { return File.ReadAllText("/proc/" + p.Id + "/cmdline"); } catch (IOException) { return string.Empty; } }
+                Process notepad = null;
+                Ui.WaitFor(() => (notepad = Process.GetProcesses().FirstOrDefault(p => CommandLine(p).Contains("notepad.exe\0" + log))) != null);
+                notepad.Kill();
+                Assert.False(finish.StepUi.IsDisposed);
 
                 Assert.Equal(Res.RES_Start, finish.NextButtonText(string.Empty));
                 finish.ExitStep();

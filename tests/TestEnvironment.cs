@@ -35,6 +35,9 @@ namespace SetupBusiness.Tests
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(BinFolder, "registry"));
             }
 
+            // The service manager stand-in's record: no service exists until a test records one.
+            Environment.SetEnvironmentVariable("WIN32STUBS_SERVICES", Path.Combine(BinFolder, "services"));
+
             // Mono's Application.ExecutablePath is the process's first argument: the program's
             // settings (ExecutablePath + ".config") and start folder are then the ones it has when
             // started from this folder.

@@ -98,6 +98,8 @@ namespace SetupBusiness.Tests
         {
             FillShare();
             Services("3.0.0");
+            string service = ServiceRecord();
+            File.WriteAllText(service, "Stopped");
             var wizard = Workstation();
             Step credentials = wizard["dcccredentials"];
             credentials.EnterStep();
@@ -116,7 +118,7 @@ namespace SetupBusiness.Tests
             Assert.Equal(new[] { "ADM True", "ERP True", "OTH False", "REP False" }, wizard.DccManager.apps.Key.Select(a => a.App + " " + a.Install).OrderBy(a => a));
 
             // The install page installs them (the AWS/AUC found here are left to the service) and keeps the
-            // account; starting the service at the end fails here, where Mono has no service manager.
+            // account, then starts the service.
             Ui.Enter(wizard, "install");
             Ui.WaitFor(() => wizard.Proceeded == 2);
             Assert.Equal(new[] { 100, 100, 0, 33 }, progress); // each search, then each module (of the 3 counted)
@@ -125,8 +127,9 @@ namespace SetupBusiness.Tests
             Assert.Equal("EN", wizard.DccManager.apps.Value.ProductParameters.First(p => p.ParameterID == "INST_LANG").SelectedValue);
             SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out string domain, out string login, out string password);
             Assert.Equal(new[] { "DOMAIN", "installer", "Install2024!" }, new[] { domain, login, password });
-            Assert.Equal(new[] { "ERP 100 Success", "ADM 100 Success", NoServiceManager }, wizard.Log.StatusEvents.Events.Select(e => e.EventType == InstallEventType.General ? e.Message : e.Entity + " " + e.EventType));
-            Assert.Equal("NOK", (string)wizard.Products.Attribute("userInstallOutcome"));
+            Assert.Equal(new[] { "ERP 100 Success", "ADM 100 Success" }, wizard.Log.StatusEvents.Events.Select(e => e.Entity + " " + e.EventType));
+            Assert.Equal("Running", File.ReadAllText(service));
+            Assert.Equal("OK", (string)wizard.Products.Attribute("userInstallOutcome"));
         }
 
         [Fact]
@@ -139,7 +142,7 @@ namespace SetupBusiness.Tests
             wizard.DccManager.StatusUpdate += (s, e) => progress.Add(((StatusUpdateEventArgs)e).Percent + " " + ((StatusUpdateEventArgs)e).Text);
 
             // Neither AWS nor AUC is here: the search counts both and stops; the install begins with AWS's
-            // setup from the share, stopping the service first, which ends here (no service manager).
+            // setup from the share, stopping the service first; this share has no response file template.
             Ui.Enter(wizard, "download");
             Ui.WaitFor(() => wizard.Proceeded == 1);
             Assert.Equal(2, wizard.DccManager.UpdateCount);
@@ -147,12 +150,17 @@ namespace SetupBusiness.Tests
             Ui.Enter(wizard, "install");
             Ui.WaitFor(() => wizard.Proceeded == 2);
             Assert.Equal("0 " + SetupBusiness.Core.Properties.Resources.RES_AWSName, progress.Last());
-            Assert.Equal(NoServiceManager, wizard.Log.StatusEvents.Events.Single().Message);
+            Assert.Contains(Path.Combine(share, "WindowsService300"), wizard.Log.StatusEvents.Events.Single().Message);
             Assert.Equal("NOK", (string)wizard.Products.Attribute("userInstallOutcome"));
         }
 
-        // What Mono's ServiceController answers, where the program stops or starts IxrirenWindowsService300.
-        private static string NoServiceManager => new NotImplementedException().Message;
+        // The service manager stand-in's record of IxrirenWindowsService300 (removed when done).
+        private string ServiceRecord()
+        {
+            string services = Directory.CreateDirectory(Environment.GetEnvironmentVariable("WIN32STUBS_SERVICES")).FullName;
+            restore.Add(() => File.Delete(Path.Combine(services, "IxrirenWindowsService300")));
+            return Path.Combine(services, "IxrirenWindowsService300");
+        }
 
         // This machine's AWS and AUC in that version (null: not installed), and no deployment center (AUP).
         private static void Services(string version)

@@ -133,8 +133,8 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
         public DeployManager(string urlPackage, ReleaseType releaseType, SetupType setupType, string updaterFullPathEXE, string tempPackageFilePath, string tempNotesPackageFilePath, string checkSum, ApplicationDefinition applicationToInstall, string restartServices, string timeOut, List<InstallTypeEnum> installTypes, StatusManager statusManager)
         {
             updaterPath = updaterFullPathEXE;
-            packageFile = DeployHelper.LocalPath(tempPackageFilePath);
-            notesFile = DeployHelper.LocalPath(tempNotesPackageFilePath);
+            packageFile = tempPackageFilePath;
+            notesFile = tempNotesPackageFilePath;
             this.checkSum = checkSum;
             application = applicationToInstall;
             this.timeOut = timeOut;
@@ -171,7 +171,7 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
         {
             if (!deployed)
             {
-                XDocument.Load(notesFile);
+                XDocument.Parse(File.ReadAllText(notesFile));
             }
             else if (error != null)
             {
@@ -188,7 +188,7 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
                 throw new InvalidDataException("Checksum mismatch: " + packageFile);
             }
 
-            XElement notes = XDocument.Load(notesFile).Root;
+            XElement notes = XDocument.Parse(File.ReadAllText(notesFile)).Root;
             string download = Path.GetDirectoryName(Path.GetFullPath(packageFile));
             string target = application == null ? download : Path.GetFullPath(DeployHelper.LocalPath(Path.Combine(application.InstallDir ?? string.Empty, application.RelativePackagePath ?? string.Empty)));
             string command = DeployHelper.LocalPath((string)notes.Element("CommandLine"));
@@ -201,7 +201,7 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
             Directory.CreateDirectory(target);
             if (zip)
             {
-                using (var archive = ZipFile.OpenRead(packageFile))
+                using (var archive = new ZipArchive(File.OpenRead(packageFile)))
                 {
                     foreach (var entry in archive.Entries)
                     {
@@ -264,8 +264,8 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
             {
                 string upgrade = DeployHelper.LocalPath(Path.Combine(application.InstallDir, application.RelativeDayReleasePackagePath, application.Family, application.Line, application.Application));
                 Directory.CreateDirectory(upgrade);
-                File.Copy(packageFile, Path.Combine(upgrade, Path.GetFileName(packageFile)), true);
-                File.Copy(notesFile, Path.Combine(upgrade, Path.GetFileName(notesFile)), true);
+                File.WriteAllBytes(Path.Combine(upgrade, Path.GetFileName(packageFile)), File.ReadAllBytes(packageFile));
+                File.WriteAllBytes(Path.Combine(upgrade, Path.GetFileName(notesFile)), File.ReadAllBytes(notesFile));
             }
 
             using (var key = Registry.LocalMachine.CreateSubKey(string.Join("\\", AutoUpdateRegistry.ApplicationsKeyPath, application.Family, application.Line, application.Application)))

@@ -49,12 +49,22 @@ namespace Drarotro.AutoUpdate.Engine.Download
         /// a failure after the retries is kept in <see cref="Error"/>.</summary>
         public void Download(string productId, string releaseId, string folder, string fileName, string url)
         {
-            folder = DeployHelper.LocalPath(IgnoreReleaseIdOnDownloadPath ? folder : Path.Combine(folder, releaseId ?? string.Empty));
+            folder = IgnoreReleaseIdOnDownloadPath ? folder : Path.Combine(folder, releaseId ?? string.Empty);
             for (int attempt = 0; ; attempt++)
             {
                 try
                 {
+                    // The file goes where the program's Directory and File calls see it. Under MONO_IOMAP
+                    // FileStream opens (FileMode.Open) a file that exists under the name given, but checks
+                    // the folder, and creates a file, under the name with '/' for '\': the folder is made
+                    // under both names and a new file is first moved in (File.Move is not mapped).
                     Directory.CreateDirectory(folder);
+                    Directory.CreateDirectory(DeployHelper.LocalPath(folder));
+                    if (!File.Exists(Path.Combine(folder, fileName)))
+                    {
+                        File.Move(Path.GetTempFileName(), Path.Combine(folder, fileName));
+                    }
+
                     Fetch(productId, releaseId, Path.Combine(folder, fileName), url, AppendFile);
                     Error = null;
                     return;
@@ -105,8 +115,10 @@ namespace Drarotro.AutoUpdate.Engine.Download
 
                 long total = response.ContentLength < 0 ? -1 : response.ContentLength + offset;
                 using (var input = response.GetResponseStream())
-                using (var output = new FileStream(file, offset > 0 ? FileMode.Append : FileMode.Create))
+                using (var output = new FileStream(file, FileMode.Open, FileAccess.Write))
                 {
+                    output.SetLength(offset);
+                    output.Seek(offset, SeekOrigin.Begin);
                     var buffer = new byte[65536];
                     long done = 0;
                     int read;
