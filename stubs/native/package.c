@@ -4,7 +4,9 @@
  * starts `mono SetupBusiness.exe` from its own folder, or from the folder above when it is a newer
  * package downloaded into SetupBusinessUpdate, with the arguments it is given.
  * `/C:"<command>"` replaces the package's command, as SetupAutoUpdateManager.ExecuteSetupAutoUpdate
- * passes it: the wizard starts with that command's arguments. */
+ * passes it: the wizard starts with that command's arguments, once the wizard that started this
+ * package has ended (as a self-extractor's unpacking gives it time to), so that the old package
+ * no longer runs when the new wizard copies this one over it. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -16,6 +18,7 @@ int main(int argc, char **argv)
 {
     char dir[4096], exe[4200], *cmd, *w, **args;
     int k = 0, i, status, quoted = 0;
+    pid_t starter = 0;
     ssize_t n = 0;
     for (i = 1; i < argc; i++) n += strlen(argv[i]) + 1;
     args = calloc(argc + n + 3, sizeof *args);  /* room for one argument per character */
@@ -31,6 +34,7 @@ int main(int argc, char **argv)
     args[k++] = "mono";
     args[k++] = exe;
     if (argc > 1 && !strncasecmp(argv[1], "/C:", 3)) {
+        starter = getppid();
         /* Mono's Process.Start has already taken the quotes off (/C:SetupBusinessSetup.exe <path>),
          * so what follows the command's program is its one argument, a path that may hold
          * blanks. A command that still has its quotes (/C:"prog ""arg""") is split at them. */
@@ -67,6 +71,7 @@ int main(int argc, char **argv)
         for (i = 1; i < argc; i++) args[k++] = argv[i];
     }
     if (chdir(dir)) return 1;
+    while (starter && getppid() == starter) usleep(50000);
     pid_t child = fork();
     if (child == 0) {
         execvp("mono", args);

@@ -133,6 +133,9 @@ namespace Drarotro.AutoUpdate.Engine.Deployment
         public DeployManager(string urlPackage, ReleaseType releaseType, SetupType setupType, string updaterFullPathEXE, string tempPackageFilePath, string tempNotesPackageFilePath, string checkSum, ApplicationDefinition applicationToInstall, string restartServices, string timeOut, List<InstallTypeEnum> installTypes, StatusManager statusManager)
         {
             updaterPath = updaterFullPathEXE;
+
+            // Read where the program downloaded them, through FileStream on the name given (under
+            // MONO_IOMAP, XDocument.Load, ZipFile.OpenRead and File.Copy map a name with '\').
             packageFile = tempPackageFilePath;
             notesFile = tempNotesPackageFilePath;
             this.checkSum = checkSum;
