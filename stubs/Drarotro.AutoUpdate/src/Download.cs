@@ -50,6 +50,7 @@ namespace Drarotro.AutoUpdate.Engine.Download
         public void Download(string productId, string releaseId, string folder, string fileName, string url)
         {
             folder = IgnoreReleaseIdOnDownloadPath ? folder : Path.Combine(folder, releaseId ?? string.Empty);
+            string file = Path.Combine(folder, fileName);
             for (int attempt = 0; ; attempt++)
             {
                 try
@@ -60,12 +61,12 @@ namespace Drarotro.AutoUpdate.Engine.Download
                     // under both names and a new file is first moved in (File.Move is not mapped).
                     Directory.CreateDirectory(folder);
                     Directory.CreateDirectory(DeployHelper.LocalPath(folder));
-                    if (!File.Exists(Path.Combine(folder, fileName)))
+                    if (!File.Exists(file))
                     {
-                        File.Move(Path.GetTempFileName(), Path.Combine(folder, fileName));
+                        File.Move(Path.GetTempFileName(), file);
                     }
 
-                    Fetch(productId, releaseId, Path.Combine(folder, fileName), url, AppendFile);
+                    Fetch(productId, releaseId, file, url, AppendFile);
                     Error = null;
                     return;
                 }
@@ -87,7 +88,7 @@ namespace Drarotro.AutoUpdate.Engine.Download
 
         private void Fetch(string productId, string releaseId, string file, string url, bool resume)
         {
-            long offset = resume && File.Exists(file) ? new FileInfo(file).Length : 0;
+            long offset = resume ? new FileInfo(file).Length : 0;
             var request = WebRequestFactory.Create(url, proxy, RequestTimeout);
             if (offset > 0)
             {
