@@ -1,8 +1,7 @@
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using SetupBusiness.Core;
 using Xunit;
@@ -61,29 +60,39 @@ namespace SetupBusiness.Tests
             TextBox server = Get<TextBox>("txtServerName");
             Label status = Get<Label>("lblStatus");
 
-            // A name that does not resolve is not found; where something takes the connection but no SQL Server
-            // answers, the login fails.
+            // A name that does not resolve is not found.
             server.Text = "no-such-server.invalid";
             Assert.False(Sql.CanExitStep(true));
             Assert.Equal(Res.RES_SqlConnectionTest, status.Text);
             Ui.WaitFor(() => status.Text == Res.RES_SqlServerNotFound);
-            var listener = new TcpListener(IPAddress.Loopback, 1433);
-            listener.Start();
-            Task.Run(() => { try { for (;;) { listener.AcceptTcpClient().Close(); } } catch { } });
+
+            // The SQL Server stand-in refuses a wrong password with its message, then takes its own account.
+            var sqlServer = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.BinFolder, "SqlServer.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
+                Assert.NotNull(sqlServer.StandardOutput.ReadLine());
                 server.Text = "127.0.0.1";
+                Get<TextBox>("txtSqlPassword").Text = "wrong";
                 Assert.False(Sql.CanExitStep(true));
                 Ui.WaitFor(() => status.Text.StartsWith(Res.RES_ConnectionFailed));
+                Assert.Contains("Login failed for user 'sa'.", status.Text);
+                Assert.Equal(0, wizard.Proceeded);
+                Assert.False(Sql.StepConfigurations.ContainsKey("SqlServerConnectionSuccessfull"));
+                Assert.True(wizard.UiStates.Last().CanProceed);
+
+                Get<TextBox>("txtSqlPassword").Text = "Sql2024!";
+                Assert.False(Sql.CanExitStep(true));
+                Ui.WaitFor(() => wizard.Proceeded == 1);
             }
             finally
             {
-                listener.Stop();
+                sqlServer.Kill();
+                sqlServer.WaitForExit();
             }
 
-            Assert.Equal(0, wizard.Proceeded);
-            Assert.False(Sql.StepConfigurations.ContainsKey("SqlServerConnectionSuccessfull"));
-            Assert.True(wizard.UiStates.Last().CanProceed);
+            var stored = new[] { "SelectedSqlServer", "SelectedSqlServerUserName", "SelectedSqlServerUserPassword", "SqlServerConnectionSuccessfull" };
+            Assert.Equal(new object[] { "127.0.0.1", "sa", "Sql2024!", true }, stored.Select(k => Sql.StepConfigurations[k]));
+            Assert.Equal(new[] { "SQL Express" }, (List<string>)Sql.StepConfigurations["AvoidProductsToDownload"]);
         }
 
         [Fact]
