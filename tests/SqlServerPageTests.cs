@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -67,10 +66,10 @@ namespace SetupBusiness.Tests
             Ui.WaitFor(() => status.Text == Res.RES_SqlServerNotFound);
 
             // The SQL Server stand-in refuses a wrong password with its message, then takes its own account.
-            var sqlServer = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.BinFolder, "SqlServer.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            var sqlServer = TestEnvironment.StartStandIn("SqlServer.exe", string.Empty);
+            Assert.NotNull(sqlServer);
             try
             {
-                Assert.NotNull(sqlServer.StandardOutput.ReadLine());
                 server.Text = "127.0.0.1";
                 Get<TextBox>("txtSqlPassword").Text = "wrong";
                 Assert.False(Sql.CanExitStep(true));

@@ -66,6 +66,20 @@ namespace SetupBusiness.Tests
         }
 
         /// <summary>
+        /// Starts a stand-in program of the test's folder under Mono and returns its process once it has
+        /// printed its first line (it listens), or null when it ended without one.
+        /// </summary>
+        internal static Process StartStandIn(string program, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(BinFolder, program) + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            return process.StandardOutput.ReadLine() != null ? process : null;
+        }
+
+        /// <summary>
         /// Starts the deployment center stand-in on a free port over the given catalogue and
         /// returns its process once it listens; the service URL is
         /// http://127.0.0.1:port/DeploymentCenter/Service.svc.
@@ -77,12 +91,8 @@ namespace SetupBusiness.Tests
             for (int attempt = 1; ; attempt++)
             {
                 port = FreePort();
-                var process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --catalogue \"{2}\"", Path.Combine(BinFolder, "DeploymentCenter.exe"), port, catalogue))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                });
-                if (process.StandardOutput.ReadLine() != null)
+                var process = StartStandIn("DeploymentCenter.exe", string.Format("--port {0} --catalogue \"{1}\"", port, catalogue));
+                if (process != null)
                 {
                     return process;
                 }
