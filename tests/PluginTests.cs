@@ -53,6 +53,18 @@ namespace SetupBusiness.Tests
                 new[] { v.Name, v.Version, v.Instance, v.InstallType, v.ServerName, v.ServerUserName, v.ServerUserPassword, v.DatabaseName, v.InstallConfigPath });
         }
 
+        [Theory]
+        [InlineData("Default", "ADM")]
+        [InlineData("Default", "ERP")]
+        [InlineData("SetupRede", "ADM")]
+        public void PreviousVersionIsFoundWithoutItsErpOrAdmKey(string instance, string missing)
+        {
+            Registry.LocalMachine.CreateSubKey(Erp + @"\" + instance + @"\" + (missing == "ADM" ? "ERP" : "ADM")).Close();
+            using (var key = Registry.LocalMachine.CreateSubKey(Erp64 + @"\Default\ADM")) key.SetValue("PERCURSOCONFIG", folder);
+            File.WriteAllText(Path.Combine(folder, "PRISECLE.BIN"), SecurityHelper.Encrypt(@"SQL01\SGS", 50) + SecurityHelper.Encrypt("sa", 20) + SecurityHelper.Encrypt("pw", 40));
+            Assert.Equal(@"SQL01\SGS", Assert.Single(new ProductOperations().ProductPreviousVersions).ServerName);
+        }
+
         [Fact]
         public void MigrationCopiesThePreviousPrisecle()
         {

@@ -26,11 +26,17 @@ namespace SetupBusiness.Tests
             string name = "sbt" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".exe";
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + ".d")).FullName;
             File.Copy("/bin/sleep", Path.Combine(dir, name));
+            // Another program whose name merely starts with the same stem, as "apple" to "app.exe".
+            string other = name.Substring(0, name.Length - 4) + "x";
+            File.Copy("/bin/sleep", Path.Combine(dir, other));
             using (var sleeper = Process.Start(Path.Combine(dir, name), "60"))
+            using (var survivor = Process.Start(Path.Combine(dir, other), "60"))
             {
                 Assert.EndsWith($"({name})", Run("GetProcessesInUse", "none.exe|" + name.ToUpperInvariant()).ToLowerInvariant());
                 Run("KillProcessesInUse", "none.exe|" + name);
                 Assert.True(sleeper.WaitForExit(10000));
+                Assert.False(survivor.HasExited);
+                survivor.Kill();
                 Assert.Equal("", Run("GetProcessesInUse", name));
             }
             Directory.Delete(dir, true);

@@ -40,8 +40,10 @@ namespace SetupBusiness.ProcessHelper
         /// <returns>An instance of the Process class.</returns>
         public static Process GetParentProcess(int id)
         {
-            Process process = Process.GetProcessById(id);
-            return GetParentProcess(process.Handle);
+            using (Process process = Process.GetProcessById(id))
+            {
+                return GetParentProcess(process.Handle);
+            }
         }
 
         /// <summary>
@@ -117,13 +119,17 @@ namespace SetupBusiness.ProcessHelper
                 catch (Exception)
                 {
                 }
+                finally
+                {
+                    i.Dispose();
+                }
             }
             return processesInUse;
         }
 
         /// <summary>
-        /// Matches on process name prefix rather than main module, so every process whose name
-        /// starts with a query name minus its last four characters is killed.
+        /// Kills every process whose main-module file name equals one of the '|'-separated
+        /// queryModules, compared case-insensitively, as GetProcessesInUse lists them.
         /// </summary>
         public static void KillProcessesInUse(string queryModules)
         {
@@ -134,9 +140,9 @@ namespace SetupBusiness.ProcessHelper
                 {
                     try
                     {
-                        // Dropping four characters assumes each entry ends in ".exe", so "app.exe"
-                        // matches "app" and also "apple"; shorter entries throw and are skipped.
-                        if (i.ProcessName.StartsWith(j.Substring(0, j.Length - 4), StringComparison.OrdinalIgnoreCase))
+                        // Reading MainModule throws for processes this one cannot open; those are
+                        // skipped.
+                        if (j.Equals(i.MainModule.ModuleName, StringComparison.OrdinalIgnoreCase))
                         {
                             i.Kill();
                         }
@@ -145,6 +151,7 @@ namespace SetupBusiness.ProcessHelper
                     {
                     }
                 }
+                i.Dispose();
             }
         }
     }

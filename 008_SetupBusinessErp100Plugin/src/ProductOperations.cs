@@ -89,7 +89,7 @@ namespace SetupBusiness.Erp100Plugin
                             admRegistryKey = productRegistryKey.OpenSubKey(ADM_REGISTRY_KEY);
 
                             //verify if instance is a Milllennium mutiposto
-                            if (admRegistryKey.GetValue(POSTO_REGISTRY_KEY) != null)
+                            if (admRegistryKey?.GetValue(POSTO_REGISTRY_KEY) != null)
                             {
                                 versionIsInstalled = 2;
                             }
@@ -125,21 +125,20 @@ namespace SetupBusiness.Erp100Plugin
                             prisecleDefaultDetails = PrisecleHelper.ReadPrisecleFile(GetErpVersion(platformKey), GetErpPlatform(platformKey), DEFAULT_INSTANCE_KEY);
                             if (prisecleDefaultDetails != null)
                             {
-                                // Name, Version and InstallConfigPath are read from versionKey and
-                                // admRegistryKey without null checks, so both must exist at this
-                                // point.
+                                // Name, Version and InstallConfigPath stay null when versionKey or
+                                // admRegistryKey is missing.
                                 previousDetections.Add(new ProductVersion
                                 {
-                                    Name = (String)versionKey.GetValue(ERP_NAME_REGISTRY_KEY),
+                                    Name = (String)versionKey?.GetValue(ERP_NAME_REGISTRY_KEY),
                                     Instance = DEFAULT_INSTANCE_KEY,
                                     InstallType = versionIsInstalled.ToString(),
-                                    Version = (string)versionKey.GetValue(ERP_VERSION_REGISTRY_KEY),
+                                    Version = (string)versionKey?.GetValue(ERP_VERSION_REGISTRY_KEY),
                                     ServerName = (prisecleDefaultDetails != null ? prisecleDefaultDetails.Server : string.Empty),
                                     ServerUserName = (prisecleDefaultDetails != null ? prisecleDefaultDetails.User : string.Empty),
                                     ServerUserPassword = (prisecleDefaultDetails != null ? prisecleDefaultDetails.Password : string.Empty),
                                     DatabaseName = (prisecleDefaultDetails != null ? prisecleDefaultDetails.Name : string.Empty),
                                     ProductKey = string.Empty,
-                                    InstallConfigPath = (string)admRegistryKey.GetValue(PERCURSOCONFIG_REGISTRY_KEY)
+                                    InstallConfigPath = (string)admRegistryKey?.GetValue(PERCURSOCONFIG_REGISTRY_KEY)
                                 });
                             }
 
