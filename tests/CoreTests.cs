@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -145,6 +146,8 @@ namespace SetupBusiness.Tests
             Assert.Equal(string.Empty, EncryptHelper.ToInsecureString(EncryptHelper.DecryptString(null)));
         }
 
+        delegate int SaveThroughCom(IntPtr self, [MarshalAs(UnmanagedType.BStr)] string domain, [MarshalAs(UnmanagedType.BStr)] string user, [MarshalAs(UnmanagedType.BStr)] string password);
+
         [Fact]
         public void ServiceCredentialsSavedBy005AreReadBackByCore()
         {
@@ -162,6 +165,13 @@ namespace SetupBusiness.Tests
                     Assert.IsType<byte[]>(vendor.GetValue("SVC_Password"));
                     SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out domain, out login, out password);
                     Assert.Equal(new[] { "CORP", "svc.setup", "pa$$ wörd" }, new[] { domain, login, password });
+
+                    // A COM client asks for 005's interface by its IID and calls SaveEncryptedUser, its first method after IDispatch's.
+                    var iid = new Guid("58795257-7B4B-40D6-9262-124E3471B768");
+                    Assert.Equal(0, Marshal.QueryInterface(Marshal.GetIUnknownForObject(new Drarotro.Hesiod.Cryptography300.EncryptProtectedData300()), ref iid, out IntPtr com));
+                    Assert.Equal(0, Marshal.GetDelegateForFunctionPointer<SaveThroughCom>(Marshal.ReadIntPtr(Marshal.ReadIntPtr(com), 7 * IntPtr.Size))(com, "COM", "svc.com", "pw"));
+                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out domain, out login, out password);
+                    Assert.Equal(new[] { "COM", "svc.com", "pw" }, new[] { domain, login, password });
                 }
                 finally
                 {

@@ -49,6 +49,9 @@ namespace SetupBusiness.Tests
         }
 
         [Fact]
+        public void ListKeysOfAMissingKeyIsEmpty() => Assert.Empty(RegistryHelper.ListKeys(@"DRAROTRO\SGE100\" + instance + @"\Missing"));
+
+        [Fact]
         public void CertificateEndsInErrorPath() => Assert.ThrowsAny<Exception>(() => CertificateHelper.GetCertificate());
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -9,7 +10,7 @@ namespace Drarotro.Platform.Security
 {
     internal static class Functions
     {
-        private static Dictionary<string, bool> AssemblyValidation = new Dictionary<string, bool>();
+        private static Dictionary<Assembly, bool> AssemblyValidation = new Dictionary<Assembly, bool>();
 
         private const string certificateThumbprint15 = "64E163311CD5B4F1887F8469A7D16E3907652259";
         private const string certificateThumbprint16 = "56e581aa56b26825b318dd4dae03f8aff1aac905";
@@ -22,7 +23,6 @@ namespace Drarotro.Platform.Security
 		/// <param name="callingAssembly"></param>		
 		internal static void CheckCallingAssemblySecurity(Assembly callingAssembly)
 		{
-			String callingAssemblyHascodeString;
 			String certificateThumbprint;
 
 			try
@@ -30,7 +30,7 @@ namespace Drarotro.Platform.Security
 				byte[] tokenCallingAssembly = callingAssembly.GetName().GetPublicKeyToken();
 				byte[] tokenCurrentAssembly = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
 
-				if (Encoding.ASCII.GetString(tokenCallingAssembly) == Encoding.ASCII.GetString(tokenCurrentAssembly))
+				if (tokenCallingAssembly.SequenceEqual(tokenCurrentAssembly))
 				{   //If we are using the same assembly , everything is ok
 					return;
 				}
@@ -41,13 +41,11 @@ namespace Drarotro.Platform.Security
 			}
 
 			//If it is not the same assembly, we need to verify the validity of the calling assembly
-			callingAssemblyHascodeString = callingAssembly.GetHashCode().ToString(CultureInfo.InvariantCulture); 
-
 			try
 			{
 				var valueFound = false;
-				if (AssemblyValidation.TryGetValue(callingAssemblyHascodeString, out valueFound))
-				{   //We have a hashcode we already verified. 
+				if (AssemblyValidation.TryGetValue(callingAssembly, out valueFound))
+				{   //We have an assembly we already verified. 
 					if (valueFound == false)
 					{   //If the value saved is false, this assembly is not a valid assembly
 						throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0}.", callingAssembly.FullName));
@@ -71,33 +69,33 @@ namespace Drarotro.Platform.Security
 						throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0} .", callingAssembly.FullName));
 					}
 
-					AddHashToCollection(callingAssemblyHascodeString, true);
+					AddHashToCollection(callingAssembly, true);
 				}
 			}
 			catch (NullReferenceException)
 			{
-				AddHashToCollection(callingAssemblyHascodeString, false);
+				AddHashToCollection(callingAssembly, false);
 
 				throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0} .", callingAssembly.FullName));
 			}
 			catch (System.Security.Cryptography.CryptographicException)
 			{
-				AddHashToCollection(callingAssemblyHascodeString, false);
+				AddHashToCollection(callingAssembly, false);
 
 				throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0} .", callingAssembly.FullName));
             }
 		}
 
         /// <summary>
-        /// Add the hash of a calling assembly to our dictionary of validated assemblies. 
+        /// Add a calling assembly to our dictionary of validated assemblies. 
         /// </summary>
-        /// <param name="hashToAdd">Hash key</param>
+        /// <param name="assemblyToAdd">Calling assembly, the key</param>
         /// <param name="value">Value to associate with the key</param>
-        private static void AddHashToCollection(string hashToAdd, bool value)
+        private static void AddHashToCollection(Assembly assemblyToAdd, bool value)
         {
-            if (!AssemblyValidation.ContainsKey(hashToAdd))
+            if (!AssemblyValidation.ContainsKey(assemblyToAdd))
             {
-                AssemblyValidation.Add(hashToAdd, value);
+                AssemblyValidation.Add(assemblyToAdd, value);
             }
         }
     }

@@ -36,13 +36,20 @@ namespace Drarotro.Platform.Security
         {
             string s = BuildSubKey(subKey);
 
-            var registryKey = Registry.LocalMachine.OpenSubKey(s);
-            var result = registryKey.GetSubKeyNames();
-            if (keyFilter != null)
+            using (var registryKey = Registry.LocalMachine.OpenSubKey(s))
             {
-                return result.Where(key => keyFilter(key));
+                if (registryKey == null)
+                {
+                    return Enumerable.Empty<string>();
+                }
+
+                var result = registryKey.GetSubKeyNames();
+                if (keyFilter != null)
+                {
+                    return result.Where(key => keyFilter(key));
+                }
+                return result;
             }
-            return result;
         }
 
         /// <summary>
@@ -94,11 +101,13 @@ namespace Drarotro.Platform.Security
 
             try
             {
-                var r = registryKey.OpenSubKey(registrySubkey);
-                if (r == null)
-                    return string.Empty;
+                using (var r = registryKey.OpenSubKey(registrySubkey))
+                {
+                    if (r == null)
+                        return string.Empty;
 
-                return r.GetValue(key).ToString();
+                    return r.GetValue(key).ToString();
+                }
             }
             catch (Exception)
             {

@@ -8,9 +8,9 @@ namespace Drarotro.Hesiod.Cryptography300
 {
     [Guid("2A6B56E2-F74F-4F13-A76E-0D9F54AF86F2")]
     [ClassInterface(ClassInterfaceType.None)]
-    [ComSourceInterfaces(typeof(IEncryptProtectedData300))]
+    [ComDefaultInterface(typeof(IEncryptProtectedData300))]
     [ComVisible(true)]
-    public class EncryptProtectedData300
+    public class EncryptProtectedData300 : IEncryptProtectedData300
     {
         #region Private Fields
 

@@ -5,7 +5,7 @@ namespace Drarotro.Hesiod.Cryptography300
 {
     [Guid("58795257-7B4B-40D6-9262-124E3471B768")]
     [ComVisible(true)]
-    internal interface IEncryptProtectedData300
+    public interface IEncryptProtectedData300
     {
         #region Public Methods
 

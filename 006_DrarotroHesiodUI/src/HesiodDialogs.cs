@@ -79,8 +79,10 @@ namespace Drarotro.Hesiod.UI
 		public static void ErrorDialog(string errorTitle, string errorMessage)
         {
             // Without an owner, ShowDialog makes the currently active window the owner.
-            var dlg = new ErrorDialog(errorTitle, errorMessage);
-            dlg.ShowDialog();
+            using (var dlg = new ErrorDialog(errorTitle, errorMessage))
+            {
+                dlg.ShowDialog();
+            }
         }
 
 		/// <summary>
@@ -88,8 +90,10 @@ namespace Drarotro.Hesiod.UI
 		/// </summary>
 		public static void WarningDialog(string errorTitle, string errorMessage)
 		{
-			var dlg = new WarningDialog(errorTitle, errorMessage);
-			dlg.ShowDialog();
+			using (var dlg = new WarningDialog(errorTitle, errorMessage))
+			{
+				dlg.ShowDialog();
+			}
 		}
 
 		/// <summary>
@@ -98,8 +102,10 @@ namespace Drarotro.Hesiod.UI
 		public static void InfoDialogDetail(string errorTitle, string errorMessage)
 		{
 		    // CenterScreen is set because there is no owner to centre on.
-		    var infoDialogDetail = new InfoDialogDetail(errorTitle, errorMessage) {StartPosition = FormStartPosition.CenterScreen};
-		    infoDialogDetail.ShowDialog();
+		    using (var infoDialogDetail = new InfoDialogDetail(errorTitle, errorMessage) {StartPosition = FormStartPosition.CenterScreen})
+		    {
+		        infoDialogDetail.ShowDialog();
+		    }
 		}
 
 		/// <summary>
@@ -109,8 +115,10 @@ namespace Drarotro.Hesiod.UI
 		{
 			// CenterScreen applies here too, so the dialog is centred on the screen, not on the
 			// owner.
-			var infoDialogDetail = new InfoDialogDetail(errorTitle, errorMessage) { StartPosition = FormStartPosition.CenterScreen };
-			infoDialogDetail.ShowDialog(owner);
+			using (var infoDialogDetail = new InfoDialogDetail(errorTitle, errorMessage) { StartPosition = FormStartPosition.CenterScreen })
+			{
+				infoDialogDetail.ShowDialog(owner);
+			}
 		}
 
 		/// <summary>
@@ -121,8 +129,10 @@ namespace Drarotro.Hesiod.UI
         /// <param name="errorMessage">text of the message</param>
         public static void ErrorDialog(IWin32Window owner, string errorTitle, string errorMessage)
         {
-            var dlg = new ErrorDialog(errorTitle, errorMessage);
-            dlg.ShowDialog(owner);
+            using (var dlg = new ErrorDialog(errorTitle, errorMessage))
+            {
+                dlg.ShowDialog(owner);
+            }
         }
 
 		/// <summary>
@@ -133,10 +143,12 @@ namespace Drarotro.Hesiod.UI
         /// <param name="errorMessage">text of the message</param>
         public static void ErrorDialog(PropertySheet ParentSheet, string errorTitle, string errorMessage)
         {
-            var dlg = new ErrorDialog(errorTitle, errorMessage);
-            // The dialog is shown through the property sheet, so the sheet stays modal-blocked
-            // while it is open.
-            ParentSheet.ShowDialog(dlg);
+            using (var dlg = new ErrorDialog(errorTitle, errorMessage))
+            {
+                // The dialog is shown through the property sheet, so the sheet stays modal-blocked
+                // while it is open.
+                ParentSheet.ShowDialog(dlg);
+            }
         }
 
 		/// <summary>
@@ -151,8 +163,10 @@ namespace Drarotro.Hesiod.UI
 		/// </remarks>
 		public static void ErrorDialog(NamespaceSnapInBase snapInBase, string errorTitle, string errorMessage)
         {
-            var dlg = new ErrorDialog(errorTitle, errorMessage);
-            snapInBase.Console.ShowDialog(dlg);
+            using (var dlg = new ErrorDialog(errorTitle, errorMessage))
+            {
+                snapInBase.Console.ShowDialog(dlg);
+            }
         }
 
 		/// <summary>

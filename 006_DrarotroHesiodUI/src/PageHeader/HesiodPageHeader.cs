@@ -41,11 +41,17 @@ namespace Drarotro.Hesiod.UI.PageHeader
             {
                 HeaderImage1.Image = value;
                 // On null, the description moves to the image's x position and the image is
-                // hidden. Setting a non-null image later restores neither.
+                // hidden. A non-null image after that shows it again, with the description back
+                // after it (the designer's gap of 7).
                 if (value == null)
                 {
                     HeaderDescription1.Left = HeaderImage1.Left;
                     HeaderImage1.Visible = false;
+                }
+                else if (HeaderDescription1.Left == HeaderImage1.Left)
+                {
+                    HeaderDescription1.Left = HeaderImage1.Right + 7;
+                    HeaderImage1.Visible = true;
                 }
             }
         }
