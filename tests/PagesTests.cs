@@ -177,6 +177,62 @@ namespace SetupBusiness.Tests
         }
 
         [Fact]
+        public void DownloadShowsAFailedSearchOrPreparationAndNextRetries()
+        {
+            using (var dc = new StandIn())
+            {
+                // The search fails (the service answers an error), then a file where the downloads folder goes.
+                string releases = Path.Combine(dc.Catalogue, "releases.xml"), downloads = Path.Combine(dc.Install, "Downloads");
+                File.Move(releases, releases + ".off");
+                var wizard = Server(dc);
+                Step download = Ui.Enter(wizard, "download");
+                int seen = 0;
+                foreach (Action mend in new Action[] { () => { File.Move(releases + ".off", releases); File.WriteAllText(downloads, string.Empty); }, () => File.Delete(downloads) })
+                {
+                    Ui.WaitFor(() => wizard.UiStates.Skip(seen).Any(s => s.CanProceed && s.BtnNextVisible));
+                    Assert.Equal(Res.RES_DownloadFail, Ui.Find<Label>(download.StepUi, "lblDownloadNote").Text);
+                    Assert.Equal(0, wizard.Proceeded);
+                    mend();
+                    seen = wizard.UiStates.Count;
+                    Assert.False(download.CanExitStep(true));
+                }
+
+                Ui.WaitFor(() => wizard.Proceeded == 1);
+                Assert.Equal("alpha package", File.ReadAllText(Path.Combine(dc.Downloaded("APP"), "app.bin")));
+            }
+        }
+
+        [Fact]
+        public void WelcomeUpdateGivesNextAfterItsChecksAlsoWhenTheSearchFails()
+        {
+            foreach (bool fails in new[] { false, true })
+            {
+                using (var dc = new StandIn())
+                {
+                    // APP is older than the catalogue's; the terms are ticked while the checks run.
+                    using (var key = Registry.LocalMachine.CreateSubKey($@"{StandIn.Server}\Applications\{dc.Family}\LE\APP"))
+                    {
+                        key.SetValue("VERSION", "1.0.0");
+                    }
+
+                    if (fails)
+                    {
+                        File.Delete(Path.Combine(dc.Catalogue, "releases.xml"));
+                    }
+
+                    var wizard = new WizardHarness(true, true, configure: dc.Configure);
+                    Step welcome = Ui.Enter(wizard, "welcomeupdate");
+                    Ui.Find<CheckBox>(welcome.StepUi, "chkAcceptTerms").Checked = true;
+                    Control loading = Ui.Find<Control>(welcome.StepUi, "lcircleLoading");
+                    Ui.WaitFor(() => !loading.Visible);
+                    Ui.WaitFor(() => wizard.UiStates.Last().CanProceed);
+                    Assert.Empty(wizard.Shown);
+                    Assert.Equal(fails ? string.Format(Res.RES_Error3, Res.RES_SearchingUpdates) : Res.RES_NewVersionsAvailable, Ui.Find<Label>(welcome.StepUi, "lblUpdateStatus").Text);
+                }
+            }
+        }
+
+        [Fact]
         public void InstallStopsWithNokAndFinishListsItsEvents()
         {
             using (var dc = new StandIn())
@@ -224,6 +280,11 @@ namespace SetupBusiness.Tests
                 Assert.Equal(-1, InstallationHelper.GetSetupBusinessSelectedOption(option, true));
                 wizard.Log.LogInstallEnd(true, false, "Alpha", string.Empty);
                 wizard.Log.WriteEventsToFile(Path.Combine(TestEnvironment.BinFolder, "InstallationEvents.Log"));
+
+                // Without the SQL settings the plug-in's post-install operations fail: errors are shown, nothing is remembered.
+                Step failed = Ui.Enter(Server(dc, configure: p => p.SetAttributeValue("userInstallOutcome", "OK")), "finish");
+                Assert.Equal(Res.RES_InstallErrors, Ui.Find<Label>(failed.StepUi, "lblFinishHeader").Text);
+                Assert.Equal(-1, InstallationHelper.GetSetupBusinessSelectedOption(option, true));
 
                 // The SQL settings the welcome page keeps for the plug-in's post-install operations.
                 Step finish = Ui.Enter(wizard, "finish", new Dictionary<string, object> { { "SelectedSqlServer", @".\SQL" }, { "SelectedSqlServerUserName", "sa" }, { "SelectedSqlServerUserPassword", "secret" } });
@@ -376,6 +437,14 @@ namespace SetupBusiness.Tests
                     lock (heads) { head = heads.Last(); }
                     Assert.StartsWith("GET http://dc.test/DeploymentCenter/Service.svc ", head);
                     Assert.Equal(authentication, head.Contains("Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(@"DOM\user:pass"))));
+                    if (authentication)
+                    {
+                        // Unchecked and confirmed again, the credentials are forgotten.
+                        Ui.Find<CheckBox>(proxy.StepUi, "chkProxyAuthentication").Checked = false;
+                        Assert.True(proxy.CanExitStep(true));
+                        Assert.Null(wizard.Products.Attribute("proxyConfig_User"));
+                        Assert.False(proxy.StepConfigurations.ContainsKey("proxyConfig_Password"));
+                    }
                 }
             }
             finally

@@ -70,8 +70,13 @@ namespace SetupBusiness.Tests
             Assert.NotNull(sqlServer);
             try
             {
-                server.Text = "127.0.0.1";
+                // A named instance ("server\instance", here with its port) is probed at its server part, "." being this machine.
+                server.Text = @".\PRIEXPRESS100,1433";
                 Get<TextBox>("txtSqlPassword").Text = "wrong";
+                Assert.False(Sql.CanExitStep(true));
+                Ui.WaitFor(() => status.Text.StartsWith(Res.RES_ConnectionFailed));
+
+                server.Text = "127.0.0.1";
                 Assert.False(Sql.CanExitStep(true));
                 Ui.WaitFor(() => status.Text.StartsWith(Res.RES_ConnectionFailed));
                 Assert.Contains("Login failed for user 'sa'.", status.Text);
@@ -82,6 +87,14 @@ namespace SetupBusiness.Tests
                 Get<TextBox>("txtSqlPassword").Text = "Sql2024!";
                 Assert.False(Sql.CanExitStep(true));
                 Ui.WaitFor(() => wizard.Proceeded == 1);
+
+                // A detected version's password counts only when typed with its case.
+                Sql.StepConfigurations["SelectedErpInstance"] = new ProductVersion { Name = "ERP 9", ServerName = "127.0.0.1", ServerUserName = "sa", ServerUserPassword = "Sql2024!" };
+                Sql.EnterStep();
+                Get<TextBox>("txtSqlPassword").Text = "SQL2024!";
+                Assert.False(Sql.CanExitStep(true));
+                Ui.WaitFor(() => status.Text.StartsWith(Res.RES_ConnectionFailed));
+                Assert.Equal(1, wizard.Proceeded);
             }
             finally
             {
@@ -92,6 +105,11 @@ namespace SetupBusiness.Tests
             var stored = new[] { "SelectedSqlServer", "SelectedSqlServerUserName", "SelectedSqlServerUserPassword", "SqlServerConnectionSuccessfull" };
             Assert.Equal(new object[] { "127.0.0.1", "sa", "Sql2024!", true }, stored.Select(k => Sql.StepConfigurations[k]));
             Assert.Equal(new[] { "SQL Express" }, (List<string>)Sql.StepConfigurations["AvoidProductsToDownload"]);
+
+            // Back to a new instance, SQL Express is downloaded again.
+            Get<ComboBox>("cmbInstallType").SelectedIndex = 0;
+            Assert.True(Sql.CanExitStep(true));
+            Assert.False(Sql.StepConfigurations.ContainsKey("AvoidProductsToDownload"));
         }
 
         [Fact]

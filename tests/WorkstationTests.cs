@@ -86,6 +86,12 @@ namespace SetupBusiness.Tests
             Assert.False(step.CanExitStep(true));
             Assert.Equal(Res.RES_ValidateDomainUser, warning.Text);
 
+            // Going back with it stores nothing.
+            Assert.True(step.CanExitStep(false));
+            step.ExitStep();
+            Assert.Null(wizard.Products.Attribute("dccLogin"));
+            step.EnterStep();
+
             user.Text = @"DOMAIN\admin";
             password.Text = "Admin2024!";
             Assert.True(step.CanExitStep(true));

@@ -48,9 +48,9 @@ namespace SetupBusiness
                 try
                 {
                     // The login is tested with the text as typed. If the mask is still in the
-                    // password box because only the user name changed, the mask itself is sent as
-                    // the password.
-                    Drarotro.Hesiod.Core.Impersonation.Impersonation.TestRemoteLoginGivenUser(txtDominio.Text.Split('\\')[0], txtDominio.Text.Split('\\')[1], txtPassword.Text);
+                    // password box because only the user name changed, the saved password is sent,
+                    // as ExitStep stores it.
+                    Drarotro.Hesiod.Core.Impersonation.Impersonation.TestRemoteLoginGivenUser(txtDominio.Text.Split('\\')[0], txtDominio.Text.Split('\\')[1], txtPassword.Text.Equals(passwordMask, StringComparison.OrdinalIgnoreCase) ? savedPassword : txtPassword.Text);
                 }
                 catch (Exception ex)
                 {
@@ -94,12 +94,15 @@ namespace SetupBusiness
             txtDominio.TextChanged += EvtTextChanged;
             txtPassword.TextChanged += EvtTextChanged;
 
-            // Each entry creates a new timer, which hides a warning four seconds after ShowWarning
-            // starts it.
-            t = new Timer();
-            t.Interval = 4000;
-            t.Tick += new EventHandler(T_Tick);
-            t.Stop();
+            // The first entry creates the timer, which hides a warning four seconds after
+            // ShowWarning starts it.
+            if (t == null)
+            {
+                t = new Timer();
+                t.Interval = 4000;
+                t.Tick += new EventHandler(T_Tick);
+                t.Stop();
+            }
 
             // Reset because the prefill assignments above might otherwise leave the input marked
             // as dirty.
@@ -113,8 +116,9 @@ namespace SetupBusiness
             txtDominio.TextChanged -= EvtTextChanged;
             txtPassword.TextChanged -= EvtTextChanged;
 
-            // Text after a second backslash is dropped, since only parts [0] and [1] are stored.
-            if (txtDominio.Text.Length > 0 && uiDirty) // We only change the values if the user tiped something.
+            // Text after a second backslash is dropped, since only parts [0] and [1] are stored. A
+            // name without a backslash (left by going back) is not stored.
+            if (txtDominio.Text.Contains("\\") && uiDirty) // We only change the values if the user tiped something.
             {
                 ModulesConfig.SetAttributeValue("dccLogin", txtDominio.Text.Split('\\')[1]);
                 ModulesConfig.SetAttributeValue("dccDomain", txtDominio.Text.Split('\\')[0]);

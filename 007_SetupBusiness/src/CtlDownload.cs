@@ -213,7 +213,9 @@ namespace SetupBusiness
             {
                 if (r.Exception != null)
                 {
+                    // A failed search is shown as a failed download: Next retries.
                     LogTaskException(Log, r);
+                    DCManager_DownloadError(this, EventArgs.Empty);
                     return;
                 }
                 if (DccManager.IsServer && DCManager.UpdateCount > 0)
@@ -233,8 +235,14 @@ namespace SetupBusiness
             {
                 DCManager.DownloadFinished -= DCManager_DownloadFinished;
                 DCManager.DownloadError -= DCManager_DownloadError;
-                if (r.Exception == null)
+                if (r.Exception == null && !errorsOnDownload)
                     RaiseCanProceedEvent(null);
+                else if (!errorsOnDownload)
+                {
+                    // A fault no download error reported (e.g. preparing the download folder).
+                    LogTaskException(Log, r);
+                    DCManager_DownloadError(this, EventArgs.Empty);
+                }
             });
         }
 

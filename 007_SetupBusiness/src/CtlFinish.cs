@@ -107,9 +107,17 @@ namespace SetupBusiness
 
                 case "OK":
                     // Plugin operations run before the finish operations. If they fail, the
-                    // outcome becomes "NOK", but this branch still runs the finish operations and
-                    // still shows the success texts on this pass.
+                    // outcome becomes "NOK": the finish operations are skipped and the error texts
+                    // are shown, as for "NOK".
                     ExecutePluginPostInstallOperations();
+                    if (ModulesConfig.Attribute("userInstallOutcome").Value == "NOK")
+                    {
+                        lblFinishHeader.Text = Resources.RES_InstallErrors;
+                        lblFinish.Text = Resources.RES_CheckLog;
+
+                        break;
+                    }
+
                     ExecuteFinishOperations();
 
                     lblFinishHeader.Text = Resources.RES_InstallEnded;
@@ -328,8 +336,8 @@ namespace SetupBusiness
         }
 
         /// <summary>
-        /// The process is started without waiting or disposing. Output and error are redirected but
-        /// never read, so the caller gets no result. A relative name yields an empty working
+        /// The process is started without waiting or disposing. Output and error are not
+        /// redirected, so the caller gets no result. A relative name yields an empty working
         /// directory, and Start throws if the file cannot be run.
         /// </summary>
         private static void StartApplication(string applicationName, string parameter)
@@ -339,8 +347,8 @@ namespace SetupBusiness
             install.StartInfo.FileName = applicationName;
             install.StartInfo.ErrorDialog = true;
             install.StartInfo.UseShellExecute = false;
-            install.StartInfo.RedirectStandardOutput = true;
-            install.StartInfo.RedirectStandardError = true;
+            install.StartInfo.RedirectStandardOutput = false;
+            install.StartInfo.RedirectStandardError = false;
             install.StartInfo.WorkingDirectory = Path.GetDirectoryName(applicationName);
             install.StartInfo.Arguments = parameter;
 

@@ -90,11 +90,14 @@ namespace SetupBusiness
             AdjustWarningVisibility();
 
             // 1500 ms is how long the validation warning stays visible. Stop keeps it idle until a
-            // failed exit starts it.
-            t = new Timer();
-            t.Interval = 1500;
-            t.Tick += T_Tick;
-            t.Stop();
+            // failed exit starts it. The timer is created on the first entry only.
+            if (t == null)
+            {
+                t = new Timer();
+                t.Interval = 1500;
+                t.Tick += T_Tick;
+                t.Stop();
+            }
 
             RaiseUpdateUIEvent(new SetupBusiness.Core.WizardStepEventArgs(true, true, true, true));
         }
@@ -123,7 +126,7 @@ namespace SetupBusiness
             StepConfigurations.Add("proxyConfig_Port", txtPort.Text);
 
             // Credentials are written only while the box is checked. Values stored on an earlier
-            // pass are not removed if it is later unchecked.
+            // pass are removed if it is later unchecked.
             if (chkProxyAuthentication.Checked)
             {
                 StepConfigurations.Remove("proxyConfig_User");
@@ -132,6 +135,12 @@ namespace SetupBusiness
                 StepConfigurations.Add("proxyConfig_Domain", txtDominio.Text);
                 StepConfigurations.Remove("proxyConfig_Password");
                 StepConfigurations.Add("proxyConfig_Password", txtPassword.Text);
+            }
+            else
+            {
+                StepConfigurations.Remove("proxyConfig_User");
+                StepConfigurations.Remove("proxyConfig_Domain");
+                StepConfigurations.Remove("proxyConfig_Password");
             }
 
             // all inputs are True, store inputs
@@ -146,6 +155,13 @@ namespace SetupBusiness
                 ModulesConfig.SetAttributeValue("proxyConfig_User", txtUser.Text);
                 ModulesConfig.SetAttributeValue("proxyConfig_Domain", txtDominio.Text);
                 ModulesConfig.SetAttributeValue("proxyConfig_Password", txtPassword.Text);
+            }
+            else
+            {
+                // A null value removes the attribute.
+                ModulesConfig.SetAttributeValue("proxyConfig_User", null);
+                ModulesConfig.SetAttributeValue("proxyConfig_Domain", null);
+                ModulesConfig.SetAttributeValue("proxyConfig_Password", null);
             }
         }
 

@@ -238,6 +238,22 @@ namespace SetupBusiness
                         lcircleLoading.Visible = false;
                     }));
                 }
+            }).ContinueWith(a =>
+            {
+                // Any other fault of the test (not a SqlException) is logged and shown as a failed
+                // connection, and the navigation is given back.
+                Exception exp = a.Exception?.InnerException;
+                if (exp != null)
+                {
+                    Log.LogEvent(Resources.RES_SqlConnectionFailed + Environment.NewLine + "Error:" + Environment.NewLine + exp.Message);
+                    BeginInvoke(new MethodInvoker(() =>
+                    {
+                        RaiseUpdateUIEvent(new WizardStepEventArgs(true, false, true, true));
+
+                        lblStatus.Text = Resources.RES_ConnectionFailed + Environment.NewLine + exp.Message;
+                        lcircleLoading.Visible = false;
+                    }));
+                }
             });
         }
 
@@ -352,11 +368,15 @@ namespace SetupBusiness
             }));
 
             // Choosing an existing instance marks the SQL Express package as not to be downloaded.
-            // The key is added only once and is never removed here, even if the user later
-            // switches back to a new instance.
+            // The key is added only once, and removed again when the user switches back to a new
+            // instance.
             if (installTypeIdx == 1 && !((Dictionary<string, object>)StepConfigurations).ContainsKey("AvoidProductsToDownload"))
             {
                 ((Dictionary<string, object>)StepConfigurations).Add("AvoidProductsToDownload", new List<string>() { "SQL Express" });
+            }
+            else if (installTypeIdx == 0)
+            {
+                ((Dictionary<string, object>)StepConfigurations).Remove("AvoidProductsToDownload");
             }
             ((Dictionary<string, object>)StepConfigurations).Remove("SelectedSqlServer");
             ((Dictionary<string, object>)StepConfigurations).Remove("SelectedSqlServerUserName");
@@ -380,7 +400,7 @@ namespace SetupBusiness
             }
 
             // verifica se a configuração deste novo SQL Server é o mesmo do BSS da versão atual
-            if (_productVersion != null && txtServerName.Text.Equals(_productVersion.ServerName, StringComparison.OrdinalIgnoreCase) && txtSqlLogin.Text.Equals(_productVersion.ServerUserName, StringComparison.OrdinalIgnoreCase) && txtSqlPassword.Text.Equals(_productVersion.ServerUserPassword, StringComparison.OrdinalIgnoreCase))
+            if (_productVersion != null && txtServerName.Text.Equals(_productVersion.ServerName, StringComparison.OrdinalIgnoreCase) && txtSqlLogin.Text.Equals(_productVersion.ServerUserName, StringComparison.OrdinalIgnoreCase) && txtSqlPassword.Text.Equals(_productVersion.ServerUserPassword, StringComparison.Ordinal))
             {
                 ModulesConfig.SetAttributeValue("previousInstallConfigDir", _productVersion.InstallConfigPath);
             }
@@ -393,8 +413,10 @@ namespace SetupBusiness
 
             // The TCP probe runs before any SqlConnection is built so an unreachable host fails
             // after the short socket wait, with its own message, instead of running through the
-            // SqlClient login timeout.
-            if (!TestForServer(txtServerName.Text, 1433))
+            // SqlClient login timeout. It goes to the server part of "server\instance", "." being
+            // this machine.
+            var serverPart = txtServerName.Text.Split('\\')[0];
+            if (!TestForServer(serverPart == "." ? "localhost" : serverPart, 1433))
             {
                 result = Resources.RES_SqlServerNotFound;
                 Log.LogEvent(result);
@@ -407,7 +429,7 @@ namespace SetupBusiness
                     // version, the test also opens that version's database, proving the login can
                     // reach it and not only the server. Any other combination is tested without an
                     // initial catalog.
-                    if (txtServerName.Text.Equals(_productVersion.ServerName, StringComparison.OrdinalIgnoreCase) && txtSqlLogin.Text.Equals(_productVersion.ServerUserName, StringComparison.OrdinalIgnoreCase) && txtSqlPassword.Text.Equals(_productVersion.ServerUserPassword, StringComparison.OrdinalIgnoreCase))
+                    if (txtServerName.Text.Equals(_productVersion.ServerName, StringComparison.OrdinalIgnoreCase) && txtSqlLogin.Text.Equals(_productVersion.ServerUserName, StringComparison.OrdinalIgnoreCase) && txtSqlPassword.Text.Equals(_productVersion.ServerUserPassword, StringComparison.Ordinal))
                     {
                         connectionString = new SqlConnectionStringBuilder { DataSource = _productVersion.ServerName ?? string.Empty, InitialCatalog = _productVersion.DatabaseName ?? string.Empty, UserID = _productVersion.ServerUserName ?? string.Empty, Password = _productVersion.ServerUserPassword ?? string.Empty }.ConnectionString;
                     }

@@ -78,8 +78,9 @@ namespace SetupBusiness
             }
             else
             {
+                // Help: the install folder is not created.
                 RaiseShowStepEvent(new WizardStepEventArgs(StepsConfig.GetStepByName("welcomehelp")));
-                canExit = false;
+                return false;
             }
 
             try

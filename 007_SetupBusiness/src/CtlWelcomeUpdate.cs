@@ -190,12 +190,34 @@ namespace SetupBusiness
                 }
 
                 // Runs in both branches, so the spinner is always hidden once the checks end;
-                // VerifyProceed reads its visibility to decide whether Next is enabled.
+                // VerifyProceed reads its visibility to decide whether Next is enabled, and runs
+                // again here unless the wizard has jumped to the finish step.
                 BeginInvoke((MethodInvoker)delegate
                 {
                     StopLoadingCircle();
                     lblDisclaimer.Left = lnkFAQ.Left;
+                    if (ModulesConfig.Attribute("userInstallOutcome") == null)
+                    {
+                        VerifyProceed();
+                    }
                 });
+            }).ContinueWith(a =>
+            {
+                // A fault of the checks (e.g. the deployment centre search on a network error) is
+                // logged and shown; the spinner stops and Next follows the terms again.
+                Exception exp = a.Exception?.InnerException;
+                if (exp != null)
+                {
+                    BeginInvoke((MethodInvoker)delegate
+                    {
+                        Log.LogError(string.Format(CultureInfo.InvariantCulture, Resources.RES_Error1, Environment.NewLine, lblUpdateStatus.Text, exp.Message, exp.StackTrace));
+                        lblUpdateStatus.Text = string.Format(CultureInfo.InvariantCulture, Resources.RES_Error3, lblUpdateStatus.Text);
+                        lblDisclaimer.Text = exp.Message;
+                        StopLoadingCircle();
+                        lblDisclaimer.Left = lnkFAQ.Left;
+                        VerifyProceed();
+                    });
+                }
             });
         }
 
@@ -251,10 +273,16 @@ namespace SetupBusiness
                 DCManager.InstallType = int.Parse(ModulesConfig.Attribute("userInstallType").Value, CultureInfo.InvariantCulture);
 
                 DCManager.StatusUpdate += DcManager_StatusUpdate;
-                DCManager.SearchUpdates(ModulesConfig);
-                // Unsubscribed straight after the synchronous search, so repeat checks do not
-                // stack handlers.
-                DCManager.StatusUpdate -= DcManager_StatusUpdate;
+                try
+                {
+                    DCManager.SearchUpdates(ModulesConfig);
+                }
+                finally
+                {
+                    // Unsubscribed straight after the synchronous search, even when it throws, so
+                    // repeat checks do not stack handlers.
+                    DCManager.StatusUpdate -= DcManager_StatusUpdate;
+                }
 
                 serverPath = DCManager.DCPath;
 

@@ -205,14 +205,15 @@ namespace SetupBusiness
         }
 
         /// <summary>
-        /// Walks up the parent processes while the name contains either marker. GetProcessById
-        /// throws if an ancestor has already exited.
+        /// Walks up the parent processes while the name contains either marker (ProcessName has no
+        /// extension, so neither has the marker). GetProcessById throws if an ancestor has already
+        /// exited.
         /// </summary>
         private string GetWorkingFolder()
         {
             Process process = Process.GetCurrentProcess();
             int id = process.Id;
-            while (process.ProcessName.Contains("SetupBusiness.exe") || process.ProcessName.Contains(this.brandingConfig.PackageName))
+            while (process.ProcessName.Contains("SetupBusiness") || process.ProcessName.Contains(Path.GetFileNameWithoutExtension(this.brandingConfig.PackageName)))
             {
                 id = NativeMethods.ParentProcessId(id);
                 process = Process.GetProcessById(id);
@@ -363,6 +364,7 @@ namespace SetupBusiness
                 else
                 {
                     // this step is not needed, so go on to the next one
+                    this.ResumeLayout(false);
                     this.ShowStep(this.stepsConfig.GetNextStep(stepToShow));
                 }
             }
