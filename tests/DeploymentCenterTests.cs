@@ -132,6 +132,8 @@ namespace SetupBusiness.Tests
                 Assert.Equal(1, manager.RemoveProductsFromDownloadAndInstall(new List<string> { "gamma", "none" }));
                 Assert.Equal(2, manager.UpdateCount);
 
+                string notes = Path.Combine(dc.Catalogue, "notifications.log");
+                int seen = File.Exists(notes) ? File.ReadAllLines(notes).Length : 0;
                 manager.DownloadUpdates();
                 var done = events.Cast<DownloadEventArgs>().OrderBy(e => e.ReleaseId).ToList();
                 Assert.Equal(new[] { family + "-ADM-1.0.1", family + "-APP-1.0.2" }, done.Select(e => e.ReleaseId));
@@ -139,6 +141,14 @@ namespace SetupBusiness.Tests
                 Assert.Equal(Path.Combine(downloads, family, "LE", "APP", "1.0.2"), done[1].LocalDownloadPath);
                 Assert.Equal("small", File.ReadAllText(Path.Combine(done[1].LocalDownloadPath, done[1].PackageFileName)));
                 Assert.Equal("/bin/sh", (string)XDocument.Parse(File.ReadAllText(Path.Combine(done[1].LocalDownloadPath, done[1].NotesFileName))).Root.Element("CommandLine"));
+
+                // Each download's finish reaches the service under the transaction id its start was given.
+                Ui.WaitFor(() =>
+                {
+                    string[] lines = File.Exists(notes) ? File.ReadAllLines(notes).Skip(seen).ToArray() : new string[0];
+                    var starts = lines.Where(l => l.Contains("\tDownloadStarted\t") && l.Contains("\tReleaseID=" + family + "-")).Select(l => l.Split('\t')[2]).ToList();
+                    return starts.Count == 2 && starts.All(id => lines.Any(l => l.Contains("\tDownloadFinished\t") && l.EndsWith("\tTransactionID=" + id)));
+                });
             }
             finally
             {

@@ -25,6 +25,12 @@ namespace SetupBusiness.Core
         // pairs of product/release key vs PDC transaction id for installation operations
         private List<KeyValuePair<string, string>> _installIDs = new List<KeyValuePair<string, string>>();
 
+        // last download and last installation notification: each one runs after the one before,
+        // so a finish or error finds the id its start stored, and a list is touched by one task at a time
+        private Task _downloadNotifyTask = Task.FromResult(0);
+        private Task _installNotifyTask = Task.FromResult(0);
+        private readonly object _notifyLock = new object();
+
         #endregion
 
         #region Public Properties
@@ -144,11 +150,11 @@ namespace SetupBusiness.Core
         /// <param name="ex">The exception object.</param>
         private void NotifyDownloadError(List<string> licenseIDs, string productID, string releaseID, Exception ex)
         {
-            Task notifyTask = Task.Factory.StartNew(() =>
+            Task notifyTask = ContinueNotification(ref _downloadNotifyTask, () =>
             {
                 // Download ids are keyed by the product id concatenated with the release id, the
-                // same key NotifyDownloadStarted stores. If the start notification has not stored
-                // its id yet, no entry is found and nothing is sent.
+                // same key NotifyDownloadStarted stores. If no start was notified (or it failed),
+                // no entry is found and nothing is sent.
                 var downloadId = _downloadIDs.Where(x => x.Key.Equals(productID + releaseID)).FirstOrDefault();
 
                 // A lookup that finds nothing returns the default pair, whose key and value are
@@ -178,10 +184,10 @@ namespace SetupBusiness.Core
         /// <param name="releaseID">The releaseID.</param>
         private void NotifyDownloadFinished(List<string> licenseIDs, string productID, string releaseID)
         {
-            Task notifyTask = Task.Factory.StartNew(() =>
+            Task notifyTask = ContinueNotification(ref _downloadNotifyTask, () =>
             {
-                // This uses the same product plus release key as the start notification. If the
-                // start task has not completed yet, the finish notification is silently skipped.
+                // This uses the same product plus release key as the start notification, which
+                // has run before this one.
                 var downloadId = _downloadIDs.Where(x => x.Key.Equals(productID + releaseID)).FirstOrDefault();
 
                 if (!downloadId.Equals(default(KeyValuePair<string, string>)))
@@ -208,15 +214,14 @@ namespace SetupBusiness.Core
         /// <param name="serverID">The serverID.</param>
         private void NotifyDownloadStarted(List<string> licenseIDs, string productID, string releaseID, string serverID)
         {
-            Task notifyTask = Task.Factory.StartNew(() =>
+            Task notifyTask = ContinueNotification(ref _downloadNotifyTask, () =>
             {
                 // The service returns the transaction id that the later finish or error calls must
-                // report. The id is stored only after this call returns, and this runs on a
-                // background task.
+                // report. The id is stored only after this call returns; the later notifications
+                // run after this one.
                 var downloadId = _wserviceManager.NotifyDownloadStarted(licenseIDs, releaseID, serverID);
-                // The list is not synchronized, yet these tasks run concurrently and add and
-                // remove entries. Two starts for the same key leave duplicates, and only the first
-                // match is used later.
+                // Two starts for the same key leave duplicates, and only the first match is used
+                // later.
                 _downloadIDs.Add(new KeyValuePair<string, string>(productID + releaseID, downloadId));
             });
 
@@ -235,7 +240,7 @@ namespace SetupBusiness.Core
         /// <param name="ex">The exception object.</param>
         private void NotifyInstallationError(List<string> licenseIDs, string productID, string releaseID, Exception ex)
         {
-            Task notifyTask = Task.Factory.StartNew(() =>
+            Task notifyTask = ContinueNotification(ref _installNotifyTask, () =>
             {
                 // Install ids use the same product plus release key as NotifyInstallationStarted.
                 // If nothing is found, the error is not reported at all.
@@ -264,10 +269,10 @@ namespace SetupBusiness.Core
         /// <param name="releaseID">The releaseID.</param>
         private void NotifyInstallationFinished(List<string> licenseIDs, string productID, string releaseID)
         {
-            Task notifyTask = Task.Factory.StartNew(() =>
+            Task notifyTask = ContinueNotification(ref _installNotifyTask, () =>
             {
-                // This only sends a notification if the matching start task has already stored an
-                // id for this key.
+                // This only sends a notification if the matching start task, which has run
+                // before this one, stored an id for this key.
                 var installId = _installIDs.Where(x => x.Key.Equals(productID + releaseID)).FirstOrDefault();
 
                 if (!installId.Equals(default(KeyValuePair<string, string>)))
@@ -291,7 +296,7 @@ namespace SetupBusiness.Core
         /// <param name="releaseID">The releaseID.</param>
         private void NotifyInstallationStarted(List<string> licenseIDs, string productID, string releaseID)
         {
-            Task notifyTask = Task.Factory.StartNew(() =>
+            Task notifyTask = ContinueNotification(ref _installNotifyTask, () =>
             {
                 // The returned installation transaction id is kept so the finish or error
                 // notification can refer to it.
@@ -303,6 +308,20 @@ namespace SetupBusiness.Core
             {
                 TaskHelper.LogTaskException(Log, r);
             });
+        }
+
+        /// <summary>
+        /// Runs a notification after the previous one of its kind, whatever that one's outcome.
+        /// </summary>
+        /// <param name="lastTask">The last notification task of the kind; it becomes the new one.</param>
+        /// <param name="notification">The notification.</param>
+        /// <returns>The notification task.</returns>
+        private Task ContinueNotification(ref Task lastTask, Action notification)
+        {
+            lock (_notifyLock)
+            {
+                return lastTask = lastTask.ContinueWith(t => notification());
+            }
         }
         #endregion
 
