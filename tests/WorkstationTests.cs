@@ -98,6 +98,8 @@ namespace SetupBusiness.Tests
         {
             FillShare();
             Services("3.0.0");
+            ServiceSetup("AWS", "Unico", true);
+            ServiceSetup("AUP", "Local", false);
             string service = ServiceRecord();
             File.WriteAllText(service, "Stopped");
             var wizard = Workstation();
@@ -111,25 +113,26 @@ namespace SetupBusiness.Tests
             wizard.DccManager.StatusUpdate += (s, e) => progress.Add(((StatusUpdateEventArgs)e).Percent);
 
             // The download page searches: ERP and ADM are licensed and in the share, REP is not licensed, the
-            // other family is not chosen; the share's AWS (3.1.0) is newer than this one's, its AUC is not.
+            // other family is not chosen; the share's AWS and AUC (3.1.0) are newer than this one's.
             Ui.Enter(wizard, "download");
             Ui.WaitFor(() => wizard.Proceeded == 1);
-            Assert.Equal(3, wizard.DccManager.UpdateCount);
+            Assert.Equal(4, wizard.DccManager.UpdateCount);
             Assert.Equal(new[] { "ADM True", "ERP True", "OTH False", "REP False" }, wizard.DccManager.apps.Key.Select(a => a.App + " " + a.Install).OrderBy(a => a));
 
-            // The install page installs them (the AWS/AUC found here are left to the service) and keeps the
-            // account, then starts the service.
+            // The install page runs the share's AWS and AUC setups (AWS's asks for a restart, which the later
+            // setup and modules keep), installs the modules and keeps the account, then starts the service.
             Ui.Enter(wizard, "install");
             Ui.WaitFor(() => wizard.Proceeded == 2);
-            Assert.Equal(new[] { 100, 100, 0, 33 }, progress); // each search, then each module (of the 3 counted)
+            Assert.Equal(new[] { 100, 0, 25, 100, 0, 25 }, progress); // each search, then each setup and module (of the 4 counted)
             Assert.Equal(new[] { "ADM 10.0.2", "ERP 10.0.2" }, new[] { "ADM", "ERP" }.Select(a => File.ReadAllText(Path.Combine(local, "Apl", a + ".txt"))));
             Assert.Equal("10.0.2", InstallationHelper.GetAppVersion(family, "LE", "ERP"));
             Assert.Equal("EN", wizard.DccManager.apps.Value.ProductParameters.First(p => p.ParameterID == "INST_LANG").SelectedValue);
             SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out string domain, out string login, out string password);
             Assert.Equal(new[] { "DOMAIN", "installer", "Install2024!" }, new[] { domain, login, password });
-            Assert.Equal(new[] { "ERP 100 Success", "ADM 100 Success" }, wizard.Log.StatusEvents.Events.Select(e => e.Entity + " " + e.EventType));
+            var core = new[] { SetupBusiness.Core.Properties.Resources.RES_AWSName, SetupBusiness.Core.Properties.Resources.RES_DCClientName };
+            Assert.Equal(new[] { core[0] + " Reboot", core[1] + " Success", "ERP 100 Success", "ADM 100 Success" }, wizard.Log.StatusEvents.Events.Select(e => e.Entity + " " + e.EventType));
             Assert.Equal("Running", File.ReadAllText(service));
-            Assert.Equal("OK", (string)wizard.Products.Attribute("userInstallOutcome"));
+            Assert.Equal("RESTART", (string)wizard.Products.Attribute("userInstallOutcome"));
         }
 
         [Fact]
@@ -152,6 +155,18 @@ namespace SetupBusiness.Tests
             Assert.Equal("0 " + SetupBusiness.Core.Properties.Resources.RES_AWSName, progress.Last());
             Assert.Contains(Path.Combine(share, "WindowsService300"), wizard.Log.StatusEvents.Events.Single().Message);
             Assert.Equal("NOK", (string)wizard.Products.Attribute("userInstallOutcome"));
+        }
+
+        // A service setup in the share's SetupRede, with its response file template; it writes its log and the temp
+        // folder's Setup.Log that asks for a restart, or removes that.
+        private void ServiceSetup(string app, string setupType, bool restart)
+        {
+            restore.Add(() => File.Delete(Path.Combine(Path.GetTempPath(), "Setup.Log")));
+            string rede = Path.Combine(share, "WindowsService300", "SetupRede", "LE"), setup = Path.Combine(rede, app, "Disk1", "setup.exe");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(rede, "ISS")).FullName, app + setupType + ".iss"), "szDir=<TAG_PATH>\r\n");
+            Directory.CreateDirectory(Path.GetDirectoryName(setup));
+            File.WriteAllText(setup, "#!/bin/sh\nprintf '[ResponseResult]\\nResultCode=0\\n' > IS_setup.Log\n" + (restart ? "printf '[Ixriren]\\nRestart=1\\n' > " : "rm -f ") + "\"${TMPDIR:-/tmp}/Setup.Log\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + setup).WaitForExit();
         }
 
         // The service manager stand-in's record of IxrirenWindowsService300 (removed when done).
@@ -209,7 +224,7 @@ namespace SetupBusiness.Tests
             families.ProductParameters.Rows.Add(family, "LE", "INST_LANG", "PT", "PT");
             families.WriteXml(Path.Combine(config, "NewApplicationsList.xml"));
             Directory.CreateDirectory(Path.Combine(share, "Upgrade", family + "X", "LE", "OTH"));
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(share, "WindowsService300", "SetupRede", "LE")).FullName, "SetupN.ini"), "[Servidor]\r\nVERSAO_AWS=3.1.0\r\nVERSAO_AUC=3.0.0\r\n");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(share, "WindowsService300", "SetupRede", "LE")).FullName, "SetupN.ini"), "[Servidor]\r\nVERSAO_AWS=3.1.0\r\nVERSAO_AUC=3.1.0\r\n");
         }
     }
 }

@@ -279,9 +279,10 @@ namespace SetupBusiness.Core
                     {
                         // Progress is the share of apps done before this one. For example, 2 of 5
                         // done gives 40. If totalAppCount is 0, the division yields NaN, and the
-                        // int cast of NaN is undefined. The description lookup by the current
-                        // culture's LCID throws if there is no entry for that culture.
-                        StatusUpdate(this, new StatusUpdateEventArgs((int)(((double)appCount / (double)totalAppCount) * 100), app.ApplicationDescriptions[System.Threading.Thread.CurrentThread.CurrentCulture.LCID.ToString()]));
+                        // int cast of NaN is undefined. Without a description for the current
+                        // culture's LCID, the app's own description is shown.
+                        string description;
+                        StatusUpdate(this, new StatusUpdateEventArgs((int)(((double)appCount / (double)totalAppCount) * 100), app.ApplicationDescriptions.TryGetValue(System.Threading.Thread.CurrentThread.CurrentCulture.LCID.ToString(), out description) ? description : app.AppDescription));
                         appCount++;
                         var appToInstall = new List<ServerApp>() { app };
 
@@ -290,9 +291,9 @@ namespace SetupBusiness.Core
 
                         if (status.Count > 0)
                         {
-                            // Only the first application status of the latest install is logged,
-                            // and it overwrites RestartNeeded from earlier apps.
-                            RestartNeeded = DeploymentCenterHelper.LogDeploymentCenterClientStatus(Log, status[0].ApplicationStatus[0]);
+                            // Only the first application status of the latest install is logged;
+                            // an app that needs no restart keeps one asked for earlier.
+                            RestartNeeded |= DeploymentCenterHelper.LogDeploymentCenterClientStatus(Log, status[0].ApplicationStatus[0]);
                         }
                     }
                 }
@@ -352,7 +353,9 @@ namespace SetupBusiness.Core
             if (appDesc == null) { throw new ArgumentNullException("appDesc"); }
             const string InstallShieldCommand = "-s -f1\"{0}\" -f2\"{1}\" /L{2} /deleter";
             bool isUpdated = false;
-            string version = InstallationHelper.GetAppVersion("AWS300", "LE", appServerName);
+            // A workstation takes the server copy's version from the server folder, as SearchUpdates
+            // does.
+            string version = IsServer ? InstallationHelper.GetAppVersion("AWS300", "LE", appServerName) : InstallationHelper.GetServerAppVersion("WindowsService300", ServiceWorkingThread.ServerLocation, "LE", appWkstName);
             string version1 = InstallationHelper.GetAppVersion("AWS300", "LE", appWkstName);
             // An update is needed when the local component is missing ("0.0.0") or older than the
             // server copy. For example, 3.1.0 against 3.0.5 is an update.
@@ -413,9 +416,9 @@ namespace SetupBusiness.Core
             bool isRestart = false;
 
             bool ok = InstallationHelper.ValidateInstallShieldDeploy(System.IO.Path.Combine(tempPath, "IS_setup.Log"), ret, ref isRestart, out errorCode);
-            // This overwrites rather than combines the earlier restart flag. The log reports
-            // whether this install changed the flag.
-            RestartNeeded = isRestart;
+            // A setup that needs no restart keeps one asked for earlier. The log reports whether
+            // this install changed the flag.
+            RestartNeeded |= isRestart;
             System.IO.File.Delete(issFile);
             // The service is stopped again after setup.
             ServiceHelper.ShutDownService("IxrirenWindowsService300");            

@@ -870,9 +870,9 @@ namespace SetupBusiness.Core
 			bool reboot = false;
 
 			bBack = InstallationHelper.ValidateInstallShieldDeploy(Path.Combine(unzipedFolder, "IS_setup.Log"), result, ref reboot, out errorMessage);
-			// Unlike InstallUpdate, this assigns the InstallShield reboot result outright, so a
-			// service release that needs no reboot resets RestartNeeded to false.
-			this.RestartNeeded = reboot;
+			// As in InstallUpdate, a service release that needs no reboot keeps a reboot asked for
+			// by an earlier one.
+			this.RestartNeeded |= reboot;
 
 			File.Delete(issFile);
 
