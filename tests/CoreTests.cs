@@ -26,11 +26,11 @@ namespace SetupBusiness.Tests
         {
             string Step(string id, string type, string seq = null) => $"<step id='{id}' type='SetupBusiness.{type}' controlAssembly='SetupBusiness.exe' {seq}/>";
             var steps = XElement.Parse("<installSteps>" + Step("help", "CtlWelcomeHelp", "sequence='1' nextStep='2'") + Step("proxy", "CtlProxy", "sequence='2' nextStep='3'")
-                + Step("finish", "CtlFinish", "sequence='3'") + Step("eula", "CtlEula") + "<step id='x' type='Unknown.Step'/></installSteps>");
+                + Step("finish", "CtlFinish", "sequence='3'") + Step("eula", "CtlEula") + "<step id='x' type='Unknown.Step'/><step id='own' type='setupbusiness.tests.coretests+ownstep'/></installSteps>");
             var modules = new XElement("productsConfig", new XAttribute("pluginAssembly", "SetupBusiness.Erp100Plugin.dll"), new XAttribute("pluginType", "SetupBusiness.Erp100Plugin.ProductOperations"));
             var config = new StepsConfig(steps, modules, null, null, false, null, null, new Logger());
 
-            Assert.Equal(new[] { "help", "proxy", "finish", "eula" }, config.StepList.Select(s => s.StepId));
+            Assert.Equal(new[] { "help", "proxy", "finish", "eula", "own" }, config.StepList.Select(s => s.StepId));
             Assert.NotNull(config.ProductOperations);
             Assert.All(config.StepList, s => Assert.Same(config.ProductOperations, s.ProductOperations));
             Step help = config.GetNextStep(null), proxy = config.GetNextStep(help), finish = config.GetNextStep(proxy);
@@ -47,6 +47,15 @@ namespace SetupBusiness.Tests
             // A plug-in that cannot be made is only logged: the steps get none.
             modules.SetAttributeValue("pluginType", "No.Such.Type");
             Assert.Null(new StepsConfig(steps, modules, null, null, false, null, null, new Logger()).StepList[0].ProductOperations);
+        }
+
+        /// <summary>A step of the assembly that builds the steps, named by a type that differs in case only.</summary>
+        public class OwnStep : BaseWizardStep
+        {
+            public override bool CanRecedStep() => true;
+            public override void EnterStep() { }
+            public override void ExitStep() { }
+            public override bool IsStepNeeded() => true;
         }
 
         [Fact]
@@ -181,7 +190,7 @@ namespace SetupBusiness.Tests
             string folder = TestEnvironment.NewFolder(), zip = Path.Combine(folder, "release.zip"), target = Path.Combine(folder, "unzip");
             string source = Directory.CreateDirectory(Path.Combine(folder, "release", "Unico")).Parent.FullName;
             File.WriteAllText(Path.Combine(source, "Unico", "setup.exe"), string.Empty);
-            File.WriteAllText(Path.Combine(source, "ERPUnico.iss"), "[SdWelcome-0]\r\nszDir=<TAG_PATH>\r\nLanguage=<TAG_LANG>\r\nResult=1\r\n");
+            File.WriteAllText(Path.Combine(source, "ERPUnico.iss"), "[SdWelcome-0]\r\nszDir=<TAG_PATH>\r\nLanguage=<TAG_LANG>\r\nKeys=<TAG_A>,<TAG_B>\r\nszDir=<TAG_PATH> <TAG_A>\r\nResult=1\r\n");
             new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(zip, source, true, string.Empty);
 
             Assert.Equal(target, InstallationHelper.UnzipRelease(zip, target));
@@ -190,7 +199,7 @@ namespace SetupBusiness.Tests
 
             string iss = InstallationHelper.GenerateIss(@"C:\Ixriren\ERP", "ERP", "Unico", target);
             Assert.Equal(Path.Combine(target, "setup.iss"), iss);
-            Assert.Equal(new[] { "[SdWelcome-0]", @"szDir=C:\Ixriren\ERP", "Language=", "Result=1" }, File.ReadAllLines(iss));
+            Assert.Equal(new[] { "[SdWelcome-0]", @"szDir=C:\Ixriren\ERP", "Language=", "Keys=,", @"szDir=C:\Ixriren\ERP", "Result=1" }, File.ReadAllLines(iss));
             Directory.Delete(folder, true);
         }
 

@@ -3,6 +3,7 @@ namespace SetupBusiness.Core {
     using System.Diagnostics.CodeAnalysis;
     using System.IO;
     using System.Reflection;
+    using System.Text;
 
     using Drarotro.Hesiod.Core.Cryptography;
 
@@ -24,13 +25,11 @@ namespace SetupBusiness.Core {
         /// <param name="defaultValue">Valor a ser devolvido caso a chave no exista</param>
         /// <returns>string vazia caso no encontre  chave, caso contrrio o valor da chave na seo</returns>
         public static string ReadIniFileString(string iniFile, string section, string key, string defaultValue) {
-            // The buffer is a 255-character string passed as the output buffer of the native call.
+            // The buffer holds 255 characters, passed as the output buffer of the native call.
             // Longer values are cut short.
-            string sb = new string(' ', 255);       // Initialize a buffer of spaces
+            StringBuilder sb = new StringBuilder(255);
             NativeMethods.GetPrivateProfileString(section, key, defaultValue, sb, 255, iniFile);
-            // Everything from the first NUL onward is dropped; padding spaces remain only if the
-            // call writes no terminator.
-            return sb.Split('\0')[0];               // We only want the string, not the ending 0
+            return sb.ToString();
         }
 
         private static string GetFileCheckSum(string file) {

@@ -48,7 +48,10 @@ namespace SetupBusiness.Core
             // Reads all standard output before returning; the helper's output is taken as a file
             // path with no trimming, so a trailing newline would make File.Exists fail in the
             // caller.
-            return p.StandardOutput.ReadToEnd();
+            string parentExe = p.StandardOutput.ReadToEnd();
+            p.Dispose();
+
+            return parentExe;
         }
 
         /// <summary>
@@ -113,10 +116,11 @@ namespace SetupBusiness.Core
         public static bool GetRebootNeeded()
         {
             // The key is opened writable even though it is only read, so this needs the same
-            // rights as AddRebootNeeded; the key is not closed here.
-            RegistryKey runKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
-
-            return runKey != null && runKey.GetValue("SetupBusiness_Restart") != null;
+            // rights as AddRebootNeeded.
+            using (RegistryKey runKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true))
+            {
+                return runKey != null && runKey.GetValue("SetupBusiness_Restart") != null;
+            }
         }
         /// <summary>
         /// Sets the setup business selected option flag.
@@ -368,7 +372,7 @@ namespace SetupBusiness.Core
 
                 if (string.IsNullOrEmpty(version))
                 {
-                    // Returns without closing the key.
+                    registryKey.Close();
                     return "0.0.0";
                 }
 
@@ -449,14 +453,16 @@ namespace SetupBusiness.Core
                 while (!streamReader.EndOfStream)
                 {
                     string line = streamReader.ReadLine();
-                    // Only the last <word> tag on a line counts, because the greedy prefix
-                    // swallows any earlier tags.
-                    Match match = Regex.Match(line, @".*<(\w+)>");
+                    // Every <word> tag on a line counts; a TAG_PATH among them decides the line.
+                    MatchCollection match = Regex.Matches(line, @"<(\w+)>");
                     string tag = string.Empty;
 
-                    foreach (var name in match.Groups[1].Captures)
+                    foreach (Match name in match)
                     {
-                        tag = name.ToString().Replace("<", string.Empty).Replace(">", string.Empty);
+                        if (!tag.Equals("TAG_PATH"))
+                        {
+                            tag = name.Groups[1].Value;
+                        }
                     }
 
                     if (tag.Length > 0)
@@ -470,9 +476,9 @@ namespace SetupBusiness.Core
                                 break;
                             
                             default:
-                                // Any other tag is removed from the line, and the rest of the line
-                                // is kept.
-                                streamWriter.WriteLine(line.Replace("<" + tag + ">", string.Empty));
+                                // Any other tags are removed from the line, and the rest of the
+                                // line is kept.
+                                streamWriter.WriteLine(Regex.Replace(line, @"<\w+>", string.Empty));
                                 break;
                         }
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 
 namespace SetupBusiness.Core
@@ -60,15 +61,15 @@ namespace SetupBusiness.Core
         #region Kernel32.dll
 
         /// <summary>
-        /// The caller must pre-size lpReturnValue to nSize characters, because the native call
-        /// writes into that buffer.
+        /// The caller must give lpReturnValue a capacity of nSize characters, because the native
+        /// call writes into that buffer.
         /// </summary>
         [DllImport("KERNEL32.DLL", EntryPoint = "GetPrivateProfileStringW", CharSet = CharSet.Unicode, SetLastError = true, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         internal static extern int GetPrivateProfileString(
             string lpAppName,
             string lpKeyName,
             string lpDefault,
-            string lpReturnValue,
+            StringBuilder lpReturnValue,
             int nSize,
             string lpFilename);
 

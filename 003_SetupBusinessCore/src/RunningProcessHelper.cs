@@ -42,10 +42,14 @@ namespace SetupBusiness.Core
             };
 
             proc2.Start();
+            // Standard error is drained in the background, so the helper never blocks on it.
+            proc2.BeginErrorReadLine();
 
             // Output is read fully before returning, and the helper's output is split on | to
             // match the input format.
             string executables = proc2.StandardOutput.ReadToEnd();
+            proc2.WaitForExit();
+            proc2.Dispose();
 
             // Empty output means no listed module is running.
             if (string.IsNullOrEmpty(executables))

@@ -130,9 +130,10 @@ namespace SetupBusiness.Core
         {
             try
             {
-                // An ImagePath with quotes or arguments makes GetFileNameWithoutExtension return
-                // the wrong name, so nothing matches; every failure is swallowed.
-                Process[] procs = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(GetServiceExecutable(serviceName)));
+                // A quoted ImagePath is cut at its closing quote, so the arguments after it are
+                // dropped; every failure is swallowed.
+                string imagePath = GetServiceExecutable(serviceName);
+                Process[] procs = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(imagePath.StartsWith("\"") ? imagePath.Split('"')[1] : imagePath));
 
                 foreach (Process proc in procs)
                 {

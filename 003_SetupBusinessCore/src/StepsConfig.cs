@@ -110,7 +110,7 @@ namespace SetupBusiness.Core
                          select type).FirstOrDefault() != null)
                     {
                         // Create a instance of our step
-                        Type controlType = Assembly.GetCallingAssembly().GetType(controlTypeName);
+                        Type controlType = Assembly.GetCallingAssembly().GetType(controlTypeName, false, true);
                         userControlTypeInstance = (IWizardStep)Activator.CreateInstance(controlType);
                     }
                 }
