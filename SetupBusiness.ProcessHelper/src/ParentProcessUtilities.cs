@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System;
 
@@ -82,33 +81,33 @@ namespace SetupBusiness.ProcessHelper
         {
             var processesInUse = new List<string>();
             var allProcesses = Process.GetProcesses();
-            foreach (var i in allProcesses)
+            foreach (var process in allProcesses)
             {
                 // Reading MainModule throws for processes this one cannot open, such as system or
                 // elevated ones; those are silently skipped.
                 try
                 {
-                    foreach (string j in queryModules.Split('|').ToList())
+                    foreach (string queryModule in queryModules.Split('|'))
                     {
-                        if (j.Equals(i.MainModule.ModuleName, StringComparison.OrdinalIgnoreCase))
+                        if (queryModule.Equals(process.MainModule.ModuleName, StringComparison.OrdinalIgnoreCase))
                         {
                             string processNameToDisplay = string.Empty;
-                            if (i.MainWindowTitle.Length > 0)
+                            if (process.MainWindowTitle.Length > 0)
                             {
-                                processNameToDisplay = i.MainWindowTitle;
+                                processNameToDisplay = process.MainWindowTitle;
                             }
-                            else if (!string.IsNullOrEmpty(i.MainModule.FileVersionInfo.ProductName))
+                            else if (!string.IsNullOrEmpty(process.MainModule.FileVersionInfo.ProductName))
                             {
-                                processNameToDisplay = i.MainModule.FileVersionInfo.ProductName;
+                                processNameToDisplay = process.MainModule.FileVersionInfo.ProductName;
                             }
                             else
                             {
-                                processNameToDisplay = i.ProcessName;
+                                processNameToDisplay = process.ProcessName;
                             }
                             // Each entry reads as a display name followed by the matched module,
                             // e.g. "Editor (app.exe)"; duplicates from several instances collapse
                             // to one entry.
-                            processNameToDisplay += " (" + j + ")";
+                            processNameToDisplay += " (" + queryModule + ")";
                             if (!processesInUse.Contains(processNameToDisplay))
                             {
                                 processesInUse.Add(processNameToDisplay);
@@ -121,7 +120,7 @@ namespace SetupBusiness.ProcessHelper
                 }
                 finally
                 {
-                    i.Dispose();
+                    process.Dispose();
                 }
             }
             return processesInUse;
@@ -134,24 +133,24 @@ namespace SetupBusiness.ProcessHelper
         public static void KillProcessesInUse(string queryModules)
         {
             var allProcesses = Process.GetProcesses();
-            foreach (var i in allProcesses)
+            foreach (var process in allProcesses)
             {
-                foreach (var j in queryModules.Split('|').ToList())
+                foreach (var queryModule in queryModules.Split('|'))
                 {
                     try
                     {
                         // Reading MainModule throws for processes this one cannot open; those are
                         // skipped.
-                        if (j.Equals(i.MainModule.ModuleName, StringComparison.OrdinalIgnoreCase))
+                        if (queryModule.Equals(process.MainModule.ModuleName, StringComparison.OrdinalIgnoreCase))
                         {
-                            i.Kill();
+                            process.Kill();
                         }
                     }
                     catch (Exception)
                     {
                     }
                 }
-                i.Dispose();
+                process.Dispose();
             }
         }
     }
