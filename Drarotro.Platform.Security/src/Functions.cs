@@ -69,18 +69,18 @@ namespace Drarotro.Platform.Security
 						throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0} .", callingAssembly.FullName));
 					}
 
-					AddHashToCollection(callingAssembly, true);
+					AddAssemblyToCollection(callingAssembly, true);
 				}
 			}
 			catch (NullReferenceException)
 			{
-				AddHashToCollection(callingAssembly, false);
+				AddAssemblyToCollection(callingAssembly, false);
 
 				throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0} .", callingAssembly.FullName));
 			}
 			catch (System.Security.Cryptography.CryptographicException)
 			{
-				AddHashToCollection(callingAssembly, false);
+				AddAssemblyToCollection(callingAssembly, false);
 
 				throw new InvalidProgramException(string.Format(CultureInfo.InvariantCulture, "Operation is not allowed from the calling assembly {0} .", callingAssembly.FullName));
             }
@@ -91,7 +91,7 @@ namespace Drarotro.Platform.Security
         /// </summary>
         /// <param name="assemblyToAdd">Calling assembly, the key</param>
         /// <param name="value">Value to associate with the key</param>
-        private static void AddHashToCollection(Assembly assemblyToAdd, bool value)
+        private static void AddAssemblyToCollection(Assembly assemblyToAdd, bool value)
         {
             if (!AssemblyValidation.ContainsKey(assemblyToAdd))
             {
