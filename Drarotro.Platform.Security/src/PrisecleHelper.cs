@@ -50,14 +50,14 @@ namespace Drarotro.Platform.Security
             string registryFolder = RegistryHelper.GetRegistryFolder(erpVersion, erpPlatform);
             string configPath = RegistryHelper.ReadErpRegistryValue(registryFolder + @"\" + erpInstance + @"\ADM", "PERCURSOCONFIG");
             var prisecleContent = File.ReadAllText(configPath + @"\PRISECLE.BIN");
-            var cfgContent = configPath + @"\PLATFORM.CONFIG";
+            var platformConfigPath = configPath + @"\PLATFORM.CONFIG";
 
             var priempreName = "PRIEMPRE";
-            if (File.Exists(cfgContent))
+            if (File.Exists(platformConfigPath))
             {
                 var doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(cfgContent);
+                doc.Load(platformConfigPath);
                 priempreName = doc.ChildNodes[0].InnerText;
             }
 
