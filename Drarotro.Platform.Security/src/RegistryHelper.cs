@@ -34,9 +34,7 @@ namespace Drarotro.Platform.Security
         /// <returns>the keys found at the given sub key path</returns>
         public static IEnumerable<string> ListKeys(string subKey, Func<string, bool> keyFilter)
         {
-            string s = BuildSubKey(subKey);
-
-            using (var registryKey = Registry.LocalMachine.OpenSubKey(s))
+            using (var registryKey = Registry.LocalMachine.OpenSubKey(BuildSubKey(subKey)))
             {
                 if (registryKey == null)
                 {
