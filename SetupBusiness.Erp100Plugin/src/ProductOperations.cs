@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Win32;
 using Drarotro.Platform.Security;
 using SetupBusiness.Core;
-using Drarotro.Platform.Security;
 using SetupBusiness.Security;
 using System.Xml.Linq;
 using System.IO;
