@@ -228,19 +228,19 @@ namespace SetupBusiness.Erp100Plugin
         {
             // This is plain string concatenation, so previousInstallConfigDir must end with a
             // directory separator.
-            string pahFrom = modulesConfig.Attribute("previousInstallConfigDir").Value + modulesConfig.Attribute("prisicleBinFileName").Value;
+            string pathFrom = modulesConfig.Attribute("previousInstallConfigDir").Value + modulesConfig.Attribute("prisicleBinFileName").Value;
 
-            String instalpath = modulesConfig.Attribute("userInstallPath").Value;
+            String installPath = modulesConfig.Attribute("userInstallPath").Value;
             string keyDisk = modulesConfig.Attribute("keyDisk").Value;
             string product = modulesConfig.Element("product").Attribute("line").Value;
             string xmlFilename = modulesConfig.Attribute("prisicleBinFileName").Value;
-            String pahTo = Path.Combine(instalpath, keyDisk, @"Config", product, xmlFilename);
+            String pathTo = Path.Combine(installPath, keyDisk, @"Config", product, xmlFilename);
 
             // Missing source or target directory makes this a silent no-op. An existing target is
             // overwritten.
-            if (File.Exists(pahFrom) && Directory.Exists(Path.GetDirectoryName(pahTo)))
+            if (File.Exists(pathFrom) && Directory.Exists(Path.GetDirectoryName(pathTo)))
             {
-                File.Copy(pahFrom, pahTo, true);
+                File.Copy(pathFrom, pathTo, true);
             }
         }
 
@@ -272,19 +272,19 @@ namespace SetupBusiness.Erp100Plugin
                 newElem.SetAttribute("migration", "true");
             }
 
-            String instalpath = modulesConfig.Attribute("userInstallPath").Value;
+            String installPath = modulesConfig.Attribute("userInstallPath").Value;
             string keyDisk = modulesConfig.Attribute("keyDisk").Value;
 
             string product = modulesConfig.Element("product").Attribute("line").Value;
             string xmlFilename = modulesConfig.Attribute("prisicleDatFileName").Value;
-            String pah = Path.Combine(instalpath, keyDisk, @"Config", product, xmlFilename);
+            String path = Path.Combine(installPath, keyDisk, @"Config", product, xmlFilename);
 
             try
             {
                 // Encryption uses the product's own RijndaelEncryptor, loaded from the
                 // just-installed Apl folder, so the file is written in the format the product
                 // reads back. If the DLL is absent, no file is written.
-                string drarotroPlatformCoreservicesDLLPath = Path.Combine(instalpath, keyDisk, @"Apl\Drarotro.Platform.CoreServices100.dll");
+                string drarotroPlatformCoreservicesDLLPath = Path.Combine(installPath, keyDisk, @"Apl\Drarotro.Platform.CoreServices100.dll");
 
                 if (File.Exists(drarotroPlatformCoreservicesDLLPath))
                 {
@@ -306,12 +306,12 @@ namespace SetupBusiness.Erp100Plugin
 
                     // Delete-then-write replaces any previous connection file. WriteAllText alone
                     // would also overwrite it.
-                    if (File.Exists(pah))
+                    if (File.Exists(path))
                     {
-                        File.Delete(pah);
+                        File.Delete(path);
                     }
 
-                    File.WriteAllText(pah, prisecleString);
+                    File.WriteAllText(path, prisecleString);
                 }
             }
             catch
@@ -321,11 +321,11 @@ namespace SetupBusiness.Erp100Plugin
 
         private static void CreatePFRConfig(XElement modulesConfig)
         {
-            string instalpath = modulesConfig.Attribute("userInstallPath").Value;
+            string installPath = modulesConfig.Attribute("userInstallPath").Value;
             // Fiscal reports use their own key-disk folder, keyDiskPFR, not keyDisk.
             string keyDisk = modulesConfig.Attribute("keyDiskPFR").Value;
 
-            string configPath = Path.Combine(instalpath, keyDisk, @"Config", "Data");
+            string configPath = Path.Combine(installPath, keyDisk, @"Config", "Data");
             string configProvider = "Database.ORM.ORM";
             string configDataProvider = "System.Data.SqlClient";
 
@@ -339,7 +339,7 @@ namespace SetupBusiness.Erp100Plugin
 
             try
             {
-                string drarotroPlatformCoreservicesDLLPath = Path.Combine(instalpath, keyDisk, @"Apl\Drarotro.FiscalReports.Engine.DataModel.dll");
+                string drarotroPlatformCoreservicesDLLPath = Path.Combine(installPath, keyDisk, @"Apl\Drarotro.FiscalReports.Engine.DataModel.dll");
 
                 if (File.Exists(drarotroPlatformCoreservicesDLLPath))
                 {
