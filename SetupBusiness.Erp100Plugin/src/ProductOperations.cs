@@ -41,10 +41,10 @@ namespace SetupBusiness.Erp100Plugin
 
         private const string ERP_PLATFORM_Starter = "Starter";
 
-        //ERP_PLATFORM_900 is a value in the product instance name, it must mention the product version
-        private const string ERP_PLATFORM_900 = "900";
+        //ERP_VERSION_900 is a value in the product instance name, it must mention the product version
+        private const string ERP_VERSION_900 = "900";
 
-        private const string ERP_PLATFORM_V900 = "V900";
+        private const string ERP_VERSION_V900 = "V900";
 
         /// <summary>
         /// Searches for a previous ERP installed version
@@ -74,7 +74,7 @@ namespace SetupBusiness.Erp100Plugin
                     // Install type reported to callers: 1 by default, 2 when the Default\ADM key
                     // holds a POSTO value, and 0 when SetupRede has an ADM subkey. The SetupRede
                     // check runs later, so 0 overrides 2.
-                    int versionIsInstalled = 1;
+                    int installType = 1;
 
                     if (setupRedeRegistryKey != null || productRegistryKey != null)
                     {
@@ -90,7 +90,7 @@ namespace SetupBusiness.Erp100Plugin
                             //verify if instance is a Milllennium mutiposto
                             if (admRegistryKey?.GetValue(POSTO_REGISTRY_KEY) != null)
                             {
-                                versionIsInstalled = 2;
+                                installType = 2;
                             }
                         }
                         else
@@ -104,11 +104,11 @@ namespace SetupBusiness.Erp100Plugin
                         // ADM key is checked whether or not a Default key exists.
                         if (productRegistryKey != null && setupRedeRegistryKey != null || productRegistryKey == null && setupRedeRegistryKey != null)
                         {
-                            using (RegistryKey productNextupdateRegistryKey = setupRedeRegistryKey.OpenSubKey(ADM_REGISTRY_KEY))
+                            using (RegistryKey setupRedeAdmRegistryKey = setupRedeRegistryKey.OpenSubKey(ADM_REGISTRY_KEY))
                             {
-                                if (productNextupdateRegistryKey != null)
+                                if (setupRedeAdmRegistryKey != null)
                                 {
-                                    versionIsInstalled = 0;
+                                    installType = 0;
                                 }
                             }
                         }
@@ -130,7 +130,7 @@ namespace SetupBusiness.Erp100Plugin
                                 {
                                     Name = (String)versionKey?.GetValue(ERP_NAME_REGISTRY_KEY),
                                     Instance = DEFAULT_INSTANCE_KEY,
-                                    InstallType = versionIsInstalled.ToString(),
+                                    InstallType = installType.ToString(),
                                     Version = (string)versionKey?.GetValue(ERP_VERSION_REGISTRY_KEY),
                                     ServerName = (prisecleDefaultDetails != null ? prisecleDefaultDetails.Server : string.Empty),
                                     ServerUserName = (prisecleDefaultDetails != null ? prisecleDefaultDetails.User : string.Empty),
@@ -183,9 +183,9 @@ namespace SetupBusiness.Erp100Plugin
         {
             // Keeps only the digits: "SGS900" becomes "900" and maps to "V900". Any other digit
             // sequence gives an empty version.
-            if (new string(platformKey.Where(c => char.IsDigit(c)).ToArray()) == ERP_PLATFORM_900)
+            if (new string(platformKey.Where(c => char.IsDigit(c)).ToArray()) == ERP_VERSION_900)
             {
-                return ERP_PLATFORM_V900;
+                return ERP_VERSION_V900;
             }
             else
             {
@@ -333,23 +333,23 @@ namespace SetupBusiness.Erp100Plugin
             string configLogin = modulesConfig.Attribute("userSQLServerLogin").Value;
             string configPassword = modulesConfig.Attribute("userSQLServerPassword").Value;
             int configTimeout = 120;
-            string configPath1 = Path.Combine(configPath, modulesConfig.Attribute("configPFRFileName").Value);
-            string configPath2 = Path.Combine(configPath, modulesConfig.Attribute("databasePFRFileName").Value);
+            string configFilePath = Path.Combine(configPath, modulesConfig.Attribute("configPFRFileName").Value);
+            string databaseFilePath = Path.Combine(configPath, modulesConfig.Attribute("databasePFRFileName").Value);
             string database = "PFR";
 
             try
             {
-                string drarotroPlatformCoreservicesDLLPath = Path.Combine(installPath, keyDisk, @"Apl\Drarotro.FiscalReports.Engine.DataModel.dll");
+                string fiscalReportsDataModelDLLPath = Path.Combine(installPath, keyDisk, @"Apl\Drarotro.FiscalReports.Engine.DataModel.dll");
 
-                if (File.Exists(drarotroPlatformCoreservicesDLLPath))
+                if (File.Exists(fiscalReportsDataModelDLLPath))
                 {
-                    Assembly assembly = Assembly.LoadFrom(drarotroPlatformCoreservicesDLLPath);
+                    Assembly assembly = Assembly.LoadFrom(fiscalReportsDataModelDLLPath);
                     Type t = assembly.GetType("Drarotro.FiscalReports.Engine.DataModel.Config.ConnectionConfig");
 
                     // The constructor is expected to take the configuration file path and the
                     // database file path, in that order. A different signature throws, and the
                     // catch swallows it.
-                    object connectionConfigObject = Activator.CreateInstance(t, configPath1, configPath2);
+                    object connectionConfigObject = Activator.CreateInstance(t, configFilePath, databaseFilePath);
 
                     // Each property is set only if the loaded type exposes it. Missing properties
                     // are skipped without error, so a renamed property silently leaves its
