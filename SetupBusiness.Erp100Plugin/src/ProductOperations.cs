@@ -288,9 +288,6 @@ namespace SetupBusiness.Erp100Plugin
 
                 if (File.Exists(drarotroPlatformCoreservicesDLLPath))
                 {
-                    string IV = EncryptionHelper.rijndaelEncryptorIV;
-                    string Key = EncryptionHelper.rijndaelEncryptorKey;
-
                     Assembly assembly = Assembly.LoadFrom(drarotroPlatformCoreservicesDLLPath);
                     Type t = assembly.GetType("Drarotro.Platform.CoreServices100.Cryptography.RijndaelEncryptor");
 
@@ -299,8 +296,8 @@ namespace SetupBusiness.Erp100Plugin
                     // time and is swallowed by the catch below.
                     dynamic RijndaelEncryptor = Activator.CreateInstance(t);
 
-                    RijndaelEncryptor.IV = IV;
-                    RijndaelEncryptor.Key = Key;
+                    RijndaelEncryptor.IV = EncryptionHelper.rijndaelEncryptorIV;
+                    RijndaelEncryptor.Key = EncryptionHelper.rijndaelEncryptorKey;
 
                     string prisecleString = RijndaelEncryptor.EncryptText(newElem.OuterXml);
 
