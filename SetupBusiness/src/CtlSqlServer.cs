@@ -64,7 +64,7 @@ namespace SetupBusiness
         /// </summary>
         public override void EnterStep()
         {
-            ((Dictionary<string, object>)StepConfigurations).TryGetValue("SelectedErpInstance", out object productVersion);
+            StepConfigurations.TryGetValue("SelectedErpInstance", out object productVersion);
             // The key may be missing, in which case the cast gives null and every branch that
             // depends on a detected version is skipped.
             _productVersion = (ProductVersion)productVersion;
@@ -316,7 +316,7 @@ namespace SetupBusiness
             {
                 // The detected version's credentials fill the fields only until a connection has
                 // succeeded once; after that, what the user typed and stored is kept.
-                if (_productVersion != null && ((Dictionary<string, object>)StepConfigurations).Keys.Contains("SqlServerConnectionSuccessfull") == false)
+                if (_productVersion != null && StepConfigurations.Keys.Contains("SqlServerConnectionSuccessfull") == false)
                 {
                     txtServerName.Text = _productVersion.ServerName;
                     txtSqlLogin.Text = _productVersion.ServerUserName;
@@ -348,10 +348,10 @@ namespace SetupBusiness
             txtSqlPassword.Text = string.IsNullOrWhiteSpace(txtSqlPassword.Text) ? "<SQL_SA_DEFAULT_PASSWORD>" : txtSqlPassword.Text;
             // The saved install folder wins over the default, so going back and forth through the
             // wizard keeps the user's choice.
-            txtSqlInstallFolder.Text = ((Dictionary<string, object>)StepConfigurations).ContainsKey("SqlInstallForder") ? (string)((Dictionary<string, object>)StepConfigurations)["SqlInstallForder"] : @"C:\Program Files\Microsoft SQL Server";
+            txtSqlInstallFolder.Text = StepConfigurations.ContainsKey("SqlInstallForder") ? (string)StepConfigurations["SqlInstallForder"] : @"C:\Program Files\Microsoft SQL Server";
             // An empty stored data folder, which StoreConfigurations writes for the default, is
             // shown again as the default resource text.
-            txtDataFolder.Text = ((Dictionary<string, object>)StepConfigurations).ContainsKey("SqlDataFolder") && !(string.IsNullOrWhiteSpace((string)((Dictionary<string, object>)StepConfigurations)["SqlDataFolder"])) ? (string)((Dictionary<string, object>)StepConfigurations)["SqlDataFolder"] : Resources.RES_SqlDefaultDataFolder;
+            txtDataFolder.Text = StepConfigurations.ContainsKey("SqlDataFolder") && !(string.IsNullOrWhiteSpace((string)StepConfigurations["SqlDataFolder"])) ? (string)StepConfigurations["SqlDataFolder"] : Resources.RES_SqlDefaultDataFolder;
             // ajusta a altura do painel de label para pegar a do control
             flowLayoutPanel1.Height = lblStatus.Height;
         }
@@ -370,27 +370,27 @@ namespace SetupBusiness
             // Choosing an existing instance marks the SQL Express package as not to be downloaded.
             // The key is added only once, and removed again when the user switches back to a new
             // instance.
-            if (installTypeIdx == 1 && !((Dictionary<string, object>)StepConfigurations).ContainsKey("AvoidProductsToDownload"))
+            if (installTypeIdx == 1 && !StepConfigurations.ContainsKey("AvoidProductsToDownload"))
             {
-                ((Dictionary<string, object>)StepConfigurations).Add("AvoidProductsToDownload", new List<string>() { "SQL Express" });
+                StepConfigurations.Add("AvoidProductsToDownload", new List<string>() { "SQL Express" });
             }
             else if (installTypeIdx == 0)
             {
-                ((Dictionary<string, object>)StepConfigurations).Remove("AvoidProductsToDownload");
+                StepConfigurations.Remove("AvoidProductsToDownload");
             }
-            ((Dictionary<string, object>)StepConfigurations).Remove("SelectedSqlServer");
-            ((Dictionary<string, object>)StepConfigurations).Remove("SelectedSqlServerUserName");
-            ((Dictionary<string, object>)StepConfigurations).Remove("SelectedSqlServerUserPassword");
-            ((Dictionary<string, object>)StepConfigurations).Remove("SqlServerConnectionSuccessfull");
-            ((Dictionary<string, object>)StepConfigurations).Remove("SqlInstallForder");
-            ((Dictionary<string, object>)StepConfigurations).Remove("SqlDataFolder");
+            StepConfigurations.Remove("SelectedSqlServer");
+            StepConfigurations.Remove("SelectedSqlServerUserName");
+            StepConfigurations.Remove("SelectedSqlServerUserPassword");
+            StepConfigurations.Remove("SqlServerConnectionSuccessfull");
+            StepConfigurations.Remove("SqlInstallForder");
+            StepConfigurations.Remove("SqlDataFolder");
 
-            ((Dictionary<string, object>)StepConfigurations).Add("SelectedSqlServer", txtServerName.Text);
-            ((Dictionary<string, object>)StepConfigurations).Add("SelectedSqlServerUserName", txtSqlLogin.Text);
-            ((Dictionary<string, object>)StepConfigurations).Add("SelectedSqlServerUserPassword", txtSqlPassword.Text);
-            ((Dictionary<string, object>)StepConfigurations).Add("SqlServerConnectionSuccessfull", true);
-            ((Dictionary<string, object>)StepConfigurations).Add("SqlInstallForder", txtSqlInstallFolder.Text);
-            ((Dictionary<string, object>)StepConfigurations).Add("SqlDataFolder", txtDataFolder.Text != Resources.RES_SqlDefaultDataFolder ? txtDataFolder.Text : string.Empty);
+            StepConfigurations.Add("SelectedSqlServer", txtServerName.Text);
+            StepConfigurations.Add("SelectedSqlServerUserName", txtSqlLogin.Text);
+            StepConfigurations.Add("SelectedSqlServerUserPassword", txtSqlPassword.Text);
+            StepConfigurations.Add("SqlServerConnectionSuccessfull", true);
+            StepConfigurations.Add("SqlInstallForder", txtSqlInstallFolder.Text);
+            StepConfigurations.Add("SqlDataFolder", txtDataFolder.Text != Resources.RES_SqlDefaultDataFolder ? txtDataFolder.Text : string.Empty);
 
             // Clears the pointer to a previous install's configuration first, so it only survives
             // when the new credentials match the detected version.
@@ -545,8 +545,8 @@ namespace SetupBusiness
         /// </summary>
         private void txtSqlInstallFolder_TextChanged(object sender, EventArgs e)
         {
-            ((Dictionary<string, object>)StepConfigurations).Remove("SqlInstallForder");
-            ((Dictionary<string, object>)StepConfigurations).Add("SqlInstallForder", txtSqlInstallFolder.Text);
+            StepConfigurations.Remove("SqlInstallForder");
+            StepConfigurations.Add("SqlInstallForder", txtSqlInstallFolder.Text);
         }
 
         private void cmdBrowseSqlDataFolder_Click(object sender, EventArgs e)
@@ -570,8 +570,8 @@ namespace SetupBusiness
 
         private void txtDataFolder_TextChanged(object sender, EventArgs e)
         {
-            ((Dictionary<string, object>)StepConfigurations).Remove("SqlDataFolder");
-            ((Dictionary<string, object>)StepConfigurations).Add("SqlDataFolder", txtDataFolder.Text);
+            StepConfigurations.Remove("SqlDataFolder");
+            StepConfigurations.Add("SqlDataFolder", txtDataFolder.Text);
         }
     }
 }
