@@ -46,8 +46,7 @@ namespace SetupBusiness
             StepConfigurations = new System.Collections.Generic.Dictionary<string, object>();
             this.cmbTipoInstalacao.Cursor = System.Windows.Forms.Cursors.Arrow;
 
-            var xDoc = XDocument.Load(System.Windows.Forms.Application.ExecutablePath + ".config");
-            productsConfig = xDoc.Descendants("productsConfig").First();
+            productsConfig = XDocument.Load(System.Windows.Forms.Application.ExecutablePath + ".config").Descendants("productsConfig").First();
         }
         #endregion
 
@@ -478,8 +477,7 @@ namespace SetupBusiness
         {
             if (e.Value.GetType().Equals(typeof(ProductVersion)))
             {
-                String itemDescription = String.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.RES_MigrateFromPreviousVersion, e.Value);
-                e.Value = itemDescription;
+                e.Value = String.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.RES_MigrateFromPreviousVersion, e.Value);
             }
         }
 

@@ -196,8 +196,7 @@ namespace SetupBusiness
 
             try
             {
-                var fileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-                return fileVersion;
+                return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
             }
             catch { }
 
