@@ -499,8 +499,8 @@ namespace SetupBusiness
                 // https://msdn.microsoft.com/en-us/library/windows/desktop/ms646310.aspx
                 // make the form window drag and drop with the mouse
                 IntPtr handle = this.Handle;
-                uint msg = 0xA1;        // WM_NCLBUTTONDOWN=0xA1
-                IntPtr wParam = new IntPtr(2);   // HTCAPTION=0x02
+                uint msg = NativeMethods.WmnclButtonDown;        // WM_NCLBUTTONDOWN=0xA1
+                IntPtr wParam = new IntPtr(NativeMethods.Htcaption);   // HTCAPTION=0x02
                 IntPtr lParam = new IntPtr(0);
 
                 _ = NativeMethods.SendMessage(handle, msg, wParam, lParam);
