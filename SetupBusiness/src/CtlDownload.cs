@@ -277,17 +277,17 @@ namespace SetupBusiness
 
                 if (StepConfigurations.ContainsKey("SqlInstallForder") && StepConfigurations.ContainsKey("SelectedSqlServerUserPassword"))
                 {
-                    var sqlInstanceForder = (string)StepConfigurations["SqlInstallForder"];
+                    var sqlDataFolder = (string)StepConfigurations["SqlInstallForder"];
 
                     if (StepConfigurations.ContainsKey("SqlDataFolder") && !String.IsNullOrEmpty((string)StepConfigurations["SqlDataFolder"]))
                     {
-                        sqlInstanceForder = (string)StepConfigurations["SqlDataFolder"];
+                        sqlDataFolder = (string)StepConfigurations["SqlDataFolder"];
                     }
                     //#### Replace @@REQUISITDIR@@ @@INSTANCEDIR@@ @@SQLDATADIR@@ @@PASSWORD@@ with real build configuration
                     string instructions = Resources.InstallSQLUserConfig.Replace(
                         "@@REQUISITDIR@@", productArgs.LocalDownloadPath)
                         .Replace("@@INSTANCEDIR@@", (string)StepConfigurations["SqlInstallForder"])
-                        .Replace("@@SQLDATADIR@@", sqlInstanceForder)
+                        .Replace("@@SQLDATADIR@@", sqlDataFolder)
                         .Replace("@@PASSWORD@@", ((string)StepConfigurations["SelectedSqlServerUserPassword"]).Replace("%", "%%"));
 
                     File.WriteAllText(batpostFile, instructions, Encoding.Default);

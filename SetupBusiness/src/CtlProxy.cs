@@ -87,7 +87,7 @@ namespace SetupBusiness
             lblWarning.Font = new Font(BrandingConfig.HighlightElementsFontName, BrandingConfig.BaseElementsFontSize, FontStyle.Bold);
             lblWarning.ForeColor = BrandingConfig.HighlightActiveBackColor;
 
-            AdjustWarningVisibility();
+            AdjustCredentialControls();
 
             // 1500 ms is how long the validation warning stays visible. Stop keeps it idle until a
             // failed exit starts it. The timer is created on the first entry only.
@@ -213,7 +213,7 @@ namespace SetupBusiness
         #endregion
 
         #region UI Events
-        private void AdjustWarningVisibility()
+        private void AdjustCredentialControls()
         {
             // Credential labels and boxes are enabled exactly when authentication is checked. This
             // matches the validation in CanExitStep.
@@ -228,7 +228,7 @@ namespace SetupBusiness
 
         private void ChkProxyAuthentication_CheckedChanged(object sender, EventArgs e)
         {
-            AdjustWarningVisibility();
+            AdjustCredentialControls();
         }
         #endregion
 

@@ -479,7 +479,7 @@ namespace SetupBusiness
 
         private static bool TestForServer(string address, int port)
         {
-            var connectionTimeoutSeconds = 2000;
+            var connectionTimeoutMilliseconds = 2000;
             var connected = false;
 
             try
@@ -489,7 +489,7 @@ namespace SetupBusiness
                     // WaitOne takes milliseconds, so the probe waits at most 2000 ms for the TCP
                     // handshake; a false result means no connection was accepted within that time,
                     // and the pending connect is dropped when the socket is closed.
-                    connected = socket.BeginConnect(address, port, null, null).AsyncWaitHandle.WaitOne(connectionTimeoutSeconds, true) && socket.Connected;
+                    connected = socket.BeginConnect(address, port, null, null).AsyncWaitHandle.WaitOne(connectionTimeoutMilliseconds, true) && socket.Connected;
                     socket.Close();
                 }
 
