@@ -99,7 +99,7 @@ namespace SetupBusiness
         private System.Windows.Forms.TextBox txtDominio;
         private System.Windows.Forms.Label lblPassword;
         private System.Windows.Forms.TextBox txtPassword;
-        private System.Windows.Forms.Timer t;
+        private System.Windows.Forms.Timer warningTimer;
         private bool uiDirty = false;
         private System.Windows.Forms.Label lblWarning;
         private string savedPassword;

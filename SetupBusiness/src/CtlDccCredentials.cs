@@ -96,12 +96,12 @@ namespace SetupBusiness
 
             // The first entry creates the timer, which hides a warning four seconds after
             // ShowWarning starts it.
-            if (t == null)
+            if (warningTimer == null)
             {
-                t = new Timer();
-                t.Interval = 4000;
-                t.Tick += new EventHandler(T_Tick);
-                t.Stop();
+                warningTimer = new Timer();
+                warningTimer.Interval = 4000;
+                warningTimer.Tick += new EventHandler(WarningTimer_Tick);
+                warningTimer.Stop();
             }
 
             // Reset because the prefill assignments above might otherwise leave the input marked
@@ -140,9 +140,9 @@ namespace SetupBusiness
             return true;
         }
 
-        private void T_Tick(object sender, EventArgs e)
+        private void WarningTimer_Tick(object sender, EventArgs e)
         {
-            t.Stop();
+            warningTimer.Stop();
             lblWarning.Visible = false;
         }
 
@@ -155,7 +155,7 @@ namespace SetupBusiness
         {
             lblWarning.Text = warningText;
             lblWarning.Visible = true;
-            t.Start();
+            warningTimer.Start();
         }
     }
 }

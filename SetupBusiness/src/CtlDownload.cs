@@ -272,8 +272,8 @@ namespace SetupBusiness
             if (productArgs.Application.Equals("SQLExpress2019", StringComparison.OrdinalIgnoreCase) && productArgs.PackagedDownloaded)
             {
                 //#### Following lines to force instalation of SQL Express 2019
-                var saveBatFile = "InstallSQLUserConfig.bat";
-                var batpostFile = productArgs.LocalDownloadPath + "\\" + saveBatFile; 
+                var batFileName = "InstallSQLUserConfig.bat";
+                var batFilePath = productArgs.LocalDownloadPath + "\\" + batFileName; 
 
                 if (StepConfigurations.ContainsKey("SqlInstallForder") && StepConfigurations.ContainsKey("SelectedSqlServerUserPassword"))
                 {
@@ -290,14 +290,14 @@ namespace SetupBusiness
                         .Replace("@@SQLDATADIR@@", sqlDataFolder)
                         .Replace("@@PASSWORD@@", ((string)StepConfigurations["SelectedSqlServerUserPassword"]).Replace("%", "%%"));
 
-                    File.WriteAllText(batpostFile, instructions, Encoding.Default);
+                    File.WriteAllText(batFilePath, instructions, Encoding.Default);
 
                     //#### Alterar dados do ficheiro .notes para iniciar o ficheiro (DOWNLOAD.notes) bat criado
                     var notesFilePath = productArgs.LocalDownloadPath + "\\" + productArgs.NotesFileName;
                     // Read the XML.
                     XDocument doc = XDocument.Load(productArgs.LocalDownloadPath + "\\" + productArgs.NotesFileName, LoadOptions.None);
                     // Set the CommandLine element to the name of the bat created
-                    doc.Descendants("CommandLine").First().SetValue(saveBatFile);
+                    doc.Descendants("CommandLine").First().SetValue(batFileName);
                     // Use the SetValue method to set the atr values as empty
                     doc.Descendants("Parameters").First().SetValue("");
                     // save xml

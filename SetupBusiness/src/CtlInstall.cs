@@ -118,11 +118,11 @@ namespace SetupBusiness
             // instead of adding duplicates with the same name.
             var firstcommand = "advfirewall firewall delete rule name=\"MSSQL$PRIEXPRESS100 Rule IN\"";
             var secondcommand = "advfirewall firewall delete rule name=\"MSSQL$PRIEXPRESS100 Rule OUT\"";
-            var thridcommand = "advfirewall firewall add rule name=\"MSSQL$PRIEXPRESS100 Rule IN\" dir=in action=allow program=\"{0}\\MSSQL15.PRIEXPRESS100\\MSSQL\\Binn\\sqlservr.exe\" enable=\"yes\" profile=\"any\"";
+            var thirdcommand = "advfirewall firewall add rule name=\"MSSQL$PRIEXPRESS100 Rule IN\" dir=in action=allow program=\"{0}\\MSSQL15.PRIEXPRESS100\\MSSQL\\Binn\\sqlservr.exe\" enable=\"yes\" profile=\"any\"";
             var fourthcommand = "advfirewall firewall add rule name=\"MSSQL$PRIEXPRESS100 Rule OUT\" dir=out action=allow program=\"{0}\\MSSQL15.PRIEXPRESS100\\MSSQL\\Binn\\sqlservr.exe\" enable=\"yes\" profile=\"any\"";
             // The "{0}" placeholder takes the SQL install folder from StepConfigurations; a
             // missing "SqlInstallForder" key throws KeyNotFoundException on this line.
-            thridcommand = string.Format(CultureInfo.CurrentCulture, thridcommand,
+            thirdcommand = string.Format(CultureInfo.CurrentCulture, thirdcommand,
                 StepConfigurations["SqlInstallForder"]);
             fourthcommand = string.Format(CultureInfo.CurrentCulture, fourthcommand,
                 StepConfigurations["SqlInstallForder"]);
@@ -179,7 +179,7 @@ namespace SetupBusiness
                 StartInfo = new ProcessStartInfo
                 {
                     FileName = "netsh.exe",
-                    Arguments = thridcommand,
+                    Arguments = thirdcommand,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     CreateNoWindow = true
@@ -463,7 +463,7 @@ namespace SetupBusiness
         private bool InstallRequisits()
         {
             string destinationDir = this.ModulesConfig.Attribute("userInstallPath").Value;
-            bool flag = true;
+            bool canInstallUpdates = true;
             try
             {
 
@@ -498,7 +498,7 @@ namespace SetupBusiness
                 if (this.DCManager.RestartNeeded || this.DccManager.RestartNeeded)
                 {
                     InstallationHelper.AddRebootNeeded();
-                    flag = false;
+                    canInstallUpdates = false;
                 }
 
                 this.BeginInvoke(new System.Action(() =>
@@ -521,7 +521,7 @@ namespace SetupBusiness
                     this.lblDetail.Text = string.Empty;
                 }));
             }
-            return flag;
+            return canInstallUpdates;
         }
 
         private void InstallUpdates()
@@ -530,7 +530,7 @@ namespace SetupBusiness
 
             try
             {
-                bool flag = true;
+                bool serviceUpdatesInstalled = true;
 
                 // Instalação da parte CSD
                 if (DccManager.IsServer)
@@ -560,7 +560,7 @@ namespace SetupBusiness
 
                     // The result of the service update decides below whether workstation service
                     // updates run. Module updates still run even if it is false.
-                    flag = this.DCManager.InstallServiceUpdates(destinationDir);
+                    serviceUpdatesInstalled = this.DCManager.InstallServiceUpdates(destinationDir);
 
                     this.DCManager.UpdateConfiguration(this.ModulesConfig, destinationDir);
                     this.Log.LogEvent(Resources.RES_ConfiguringDC);
@@ -593,7 +593,7 @@ namespace SetupBusiness
                     this.Log.LogEvent(Resources.RES_ConfiguringDCCModules);
 
                     // Instalação de atualizações de prépaser do CSD
-                    if ((this.DCManager.InstallType == 0 || this.DCManager.InstallType == 2) & flag)
+                    if ((this.DCManager.InstallType == 0 || this.DCManager.InstallType == 2) & serviceUpdatesInstalled)
                     {
                         this.DccManager.InstallServiceUpdates(destinationDir);
                     }

@@ -81,7 +81,7 @@ namespace SetupBusiness
 
             // UNC root of the share on this machine, e.g. machine PC01 and share Ixriren give
             // \\PC01\Ixriren. It must be rebuilt whenever shName changes.
-            String ss = string.Format(CultureInfo.InvariantCulture, "\\\\{0}\\{1}",
+            String shareRoot = string.Format(CultureInfo.InvariantCulture, "\\\\{0}\\{1}",
                                                 Environment.MachineName, shName);
 
             NetworkShareHelper.NetError neterr = NetworkShareHelper.CreateNetworkShare(Environment.MachineName,
@@ -96,7 +96,7 @@ namespace SetupBusiness
                 // Only one retry, with a second share name. If that name also exists, neterr stays
                 // NERR_DuplicateShare and the duplicate branch reports it.
                 shName = "Cegidv10";
-                ss = string.Format(CultureInfo.InvariantCulture, "\\\\{0}\\{1}",
+                shareRoot = string.Format(CultureInfo.InvariantCulture, "\\\\{0}\\{1}",
                                                     Environment.MachineName, shName);
                 neterr = NetworkShareHelper.CreateNetworkShare(Environment.MachineName,
                                                                       installPath,
@@ -115,12 +115,12 @@ namespace SetupBusiness
                     InstallationHelper.CopySetupBusiness(Path.Combine(ModulesConfig.Attribute("userInstallPath").Value, ModulesConfig.Attribute("keyDisk").Value), BrandingConfig.PackageName);
 
                     lblShareExplain.Text = Resources.RES_ShareCreated;
-                    txtInstallCommand.Text = Path.Combine(ss, cmd);
+                    txtInstallCommand.Text = Path.Combine(shareRoot, cmd);
                     break;
                 case NetworkShareHelper.NetError.NetDuplicateShare:
                     lblShareExplain.Text = String.Format(CultureInfo.InvariantCulture, Resources.RES_ShareDuplicated, shName);
                     // The duplicate message names whichever share name was tried last.
-                    txtInstallCommand.Text = Path.Combine(ss, cmd);
+                    txtInstallCommand.Text = Path.Combine(shareRoot, cmd);
                     break;
                 default:
                     lblShareExplain.Text = Resources.RES_ShareCreationError;

@@ -67,7 +67,7 @@ namespace SetupBusiness
                     // The warning hides itself after the timer's 1.5 s interval. The timer is
                     // created in EnterStep, so this needs EnterStep to have run first.
                     lblWarning.Visible = true;
-                    t.Start();
+                    warningTimer.Start();
                 }
                 else
                 {
@@ -91,12 +91,12 @@ namespace SetupBusiness
 
             // 1500 ms is how long the validation warning stays visible. Stop keeps it idle until a
             // failed exit starts it. The timer is created on the first entry only.
-            if (t == null)
+            if (warningTimer == null)
             {
-                t = new Timer();
-                t.Interval = 1500;
-                t.Tick += T_Tick;
-                t.Stop();
+                warningTimer = new Timer();
+                warningTimer.Interval = 1500;
+                warningTimer.Tick += WarningTimer_Tick;
+                warningTimer.Stop();
             }
 
             RaiseUpdateUIEvent(new SetupBusiness.Core.WizardStepEventArgs(true, true, true, true));
@@ -203,10 +203,10 @@ namespace SetupBusiness
         #region Eventos
 
         #region Timer
-        private void T_Tick(object sender, EventArgs e)
+        private void WarningTimer_Tick(object sender, EventArgs e)
         {
             // Stopped on the first tick, so the timer fires only once per failed exit.
-            t.Stop();
+            warningTimer.Stop();
             
             lblWarning.Visible = false;
         }
@@ -235,7 +235,7 @@ namespace SetupBusiness
         #endregion
 
         #region Designer
-        private Timer t;
+        private Timer warningTimer;
         private Label lblIntro;
         private Label lblProxyServer;
         private TextBox txtProxyServer;
