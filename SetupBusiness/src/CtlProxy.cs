@@ -67,7 +67,7 @@ namespace SetupBusiness
                     // The warning hides itself after the timer's 1.5 s interval. The timer is
                     // created in EnterStep, so this needs EnterStep to have run first.
                     lblWarning.Visible = true;
-                    t.Start();
+                    warningTimer.Start();
                 }
                 else
                 {
@@ -87,16 +87,16 @@ namespace SetupBusiness
             lblWarning.Font = new Font(BrandingConfig.HighlightElementsFontName, BrandingConfig.BaseElementsFontSize, FontStyle.Bold);
             lblWarning.ForeColor = BrandingConfig.HighlightActiveBackColor;
 
-            AdjustWarningVisibility();
+            AdjustCredentialControls();
 
             // 1500 ms is how long the validation warning stays visible. Stop keeps it idle until a
             // failed exit starts it. The timer is created on the first entry only.
-            if (t == null)
+            if (warningTimer == null)
             {
-                t = new Timer();
-                t.Interval = 1500;
-                t.Tick += T_Tick;
-                t.Stop();
+                warningTimer = new Timer();
+                warningTimer.Interval = 1500;
+                warningTimer.Tick += WarningTimer_Tick;
+                warningTimer.Stop();
             }
 
             RaiseUpdateUIEvent(new SetupBusiness.Core.WizardStepEventArgs(true, true, true, true));
@@ -203,17 +203,17 @@ namespace SetupBusiness
         #region Eventos
 
         #region Timer
-        private void T_Tick(object sender, EventArgs e)
+        private void WarningTimer_Tick(object sender, EventArgs e)
         {
             // Stopped on the first tick, so the timer fires only once per failed exit.
-            t.Stop();
+            warningTimer.Stop();
             
             lblWarning.Visible = false;
         }
         #endregion
 
         #region UI Events
-        private void AdjustWarningVisibility()
+        private void AdjustCredentialControls()
         {
             // Credential labels and boxes are enabled exactly when authentication is checked. This
             // matches the validation in CanExitStep.
@@ -228,14 +228,14 @@ namespace SetupBusiness
 
         private void ChkProxyAuthentication_CheckedChanged(object sender, EventArgs e)
         {
-            AdjustWarningVisibility();
+            AdjustCredentialControls();
         }
         #endregion
 
         #endregion
 
         #region Designer
-        private Timer t;
+        private Timer warningTimer;
         private Label lblIntro;
         private Label lblProxyServer;
         private TextBox txtProxyServer;
