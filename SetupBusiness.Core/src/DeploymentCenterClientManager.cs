@@ -217,13 +217,13 @@ namespace SetupBusiness.Core
                     {
                         if (parameter["family"].ToString().Equals(module.Family, StringComparison.OrdinalIgnoreCase) && parameter["line"].ToString().Equals(module.Line, StringComparison.OrdinalIgnoreCase))
                         {
-                            var tmp = forcedParameters.Where(x => x.ParameterId.Equals(parameter["ParameterID"].ToString(), StringComparison.OrdinalIgnoreCase));
+                            var matchingParameters = forcedParameters.Where(x => x.ParameterId.Equals(parameter["ParameterID"].ToString(), StringComparison.OrdinalIgnoreCase));
                             // A forced value is applied only when exactly one forcedParameter
                             // matches the id. If there are zero matches, or several matches with
                             // different values, the server's selected value is kept.
-                            if (tmp.Count() == 1)
+                            if (matchingParameters.Count() == 1)
                             {
-                                parameter["SelectedValue"] = tmp.First().Value;
+                                parameter["SelectedValue"] = matchingParameters.First().Value;
                             }
                         }
                     }
@@ -355,17 +355,17 @@ namespace SetupBusiness.Core
             bool isUpdated = false;
             // A workstation takes the server copy's version from the server folder, as SearchUpdates
             // does.
-            string version = IsServer ? InstallationHelper.GetAppVersion("AWS300", "LE", appServerName) : InstallationHelper.GetServerAppVersion("WindowsService300", ServiceWorkingThread.ServerLocation, "LE", appWkstName);
-            string version1 = InstallationHelper.GetAppVersion("AWS300", "LE", appWkstName);
+            string serverVersion = IsServer ? InstallationHelper.GetAppVersion("AWS300", "LE", appServerName) : InstallationHelper.GetServerAppVersion("WindowsService300", ServiceWorkingThread.ServerLocation, "LE", appWkstName);
+            string installedVersion = InstallationHelper.GetAppVersion("AWS300", "LE", appWkstName);
             // An update is needed when the local component is missing ("0.0.0") or older than the
             // server copy. For example, 3.1.0 against 3.0.5 is an update.
-            if (version1 == "0.0.0")
+            if (installedVersion == "0.0.0")
             {
                 isUpdated = true;
             }
             // Both strings must parse as versions, or Version.Parse throws.
-            Version v1 = Version.Parse(version);
-            Version v2 = Version.Parse(version1);
+            Version v1 = Version.Parse(serverVersion);
+            Version v2 = Version.Parse(installedVersion);
             if (v1 > v2)
             {
                 isUpdated = true;

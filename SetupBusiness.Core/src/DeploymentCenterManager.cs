@@ -412,7 +412,7 @@ namespace SetupBusiness.Core
 		// Just download an app. Use this.DownloadUpdates() to download all available updates   
 		private void DownloadUpdate(UpdateList.UpdatesRow update)
 		{
-			string localLocalFilePath = string.Empty;
+			string packageFilePath = string.Empty;
 
 			string moduleDescription = InstallationHelper.GetModuleDescription(update);
 			this.Log.LogEvent(string.Format(CultureInfo.InvariantCulture, Resources.RES_DownloadingModule, moduleDescription));
@@ -423,17 +423,17 @@ namespace SetupBusiness.Core
 
 			// Get file to download
 			string downloadUrl = server.PackageURL;
-			string localFilePath = this.GetUpdateDownloadFolder(update);
-			localLocalFilePath = Path.Combine(localFilePath, Path.GetFileName(downloadUrl));
+			string localFolder = this.GetUpdateDownloadFolder(update);
+			packageFilePath = Path.Combine(localFolder, Path.GetFileName(downloadUrl));
 
 			// A package that is already on disk and matches its checksum is not downloaded again,
 			// and its notes are not fetched again either.
-			if (FileHelper.FileCheckSumIsOk(localLocalFilePath, update.FileCheckSum))
+			if (FileHelper.FileCheckSumIsOk(packageFilePath, update.FileCheckSum))
 			{
 				return;
 			}
 
-			this.DownloadWorkerTask(update, server, downloadUrl, localFilePath, localLocalFilePath);
+			this.DownloadWorkerTask(update, server, downloadUrl, localFolder, packageFilePath);
 		}
 
 		private string GetUpdateDownloadFolder(UpdateList.UpdatesRow update)
@@ -449,20 +449,20 @@ namespace SetupBusiness.Core
 			return Path.Combine(this._downloadPath, update.Family, update.Line, update.Application, string.Join(".", update.Major, update.Minor, update.Revision));
 		}
 
-		private void DownloadWorkerTask(UpdateList.UpdatesRow update, UpdateList.UpdateServersRow server, string downloadUrl, string localFilePath, string localLocalFilePath)
+		private void DownloadWorkerTask(UpdateList.UpdatesRow update, UpdateList.UpdateServersRow server, string downloadUrl, string localFolder, string packageFilePath)
 		{
 			string notesUrl = server.PackageNotes;
 
-			if (!Directory.Exists(localFilePath))
+			if (!Directory.Exists(localFolder))
 			{
-				Directory.CreateDirectory(localFilePath);
+				Directory.CreateDirectory(localFolder);
 			}
 
 			// Runs the download as a task but blocks on Wait, so downloads stay one at a time and
 			// in install order. In the continuation a fault is unwrapped from its
 			// AggregateException, reported through DownloadError, then thrown again. Because of
 			// that, Wait throws and DownloadUpdates stops at the first failed package.
-			Task.Factory.StartNew(() => this.DownloadProduct(update, server, downloadUrl, localFilePath, localLocalFilePath, notesUrl)).
+			Task.Factory.StartNew(() => this.DownloadProduct(update, server, downloadUrl, localFolder, packageFilePath, notesUrl)).
 					ContinueWith(
 							t =>
 									{
@@ -485,7 +485,7 @@ namespace SetupBusiness.Core
 									}).Wait();
 		}
 
-		private void DownloadProduct(UpdateList.UpdatesRow update, UpdateList.UpdateServersRow server, string downloadUrl, string localFilePath, string localLocalFilePath, string notesUrl)
+		private void DownloadProduct(UpdateList.UpdatesRow update, UpdateList.UpdateServersRow server, string downloadUrl, string localFolder, string packageFilePath, string notesUrl)
 		{
 			// Download Notes
 			int timeOut = 5000;
@@ -495,7 +495,7 @@ namespace SetupBusiness.Core
 				notesDownloader.RequestTimeout = timeOut;
 				notesDownloader.RetryCount = retryCount;
 				notesDownloader.AppendFile = false;
-				notesDownloader.Download(string.Empty, string.Empty, localFilePath, Path.GetFileName(notesUrl), notesUrl);
+				notesDownloader.Download(string.Empty, string.Empty, localFolder, Path.GetFileName(notesUrl), notesUrl);
 				if (notesDownloader.Error != null)
 				{
 					throw notesDownloader.Error;
@@ -519,22 +519,22 @@ namespace SetupBusiness.Core
 						// the next attempt starts from scratch.
 						downloader.AppendFile = true;
 						downloader.IgnoreReleaseIdOnDownloadPath = true;
-						downloader.Download(update.ProductID, update.ReleaseID, localFilePath, Path.GetFileName(downloadUrl), downloadUrl);
+						downloader.Download(update.ProductID, update.ReleaseID, localFolder, Path.GetFileName(downloadUrl), downloadUrl);
 						if (downloader.Error != null)
 						{
 							throw downloader.Error;
 						}
 
 
-						if (!FileHelper.FileCheckSumIsOk(localLocalFilePath, update.FileCheckSum.ToString()))
+						if (!FileHelper.FileCheckSumIsOk(packageFilePath, update.FileCheckSum.ToString()))
 						{
-							File.Delete(localLocalFilePath);
+							File.Delete(packageFilePath);
 							throw new InvalidOperationException(Resources.RES_CheckSumFailedAfterDownload);
 						}
 					}
 				}
 
-				this.DownloadFinished.Invoke(this, new DownloadEventArgs(update, true, needToDownload, localFilePath, Path.GetFileName(notesUrl), Path.GetFileName(downloadUrl), this.Licenses));
+				this.DownloadFinished.Invoke(this, new DownloadEventArgs(update, true, needToDownload, localFolder, Path.GetFileName(notesUrl), Path.GetFileName(downloadUrl), this.Licenses));
 			}
 		}
 
@@ -596,20 +596,20 @@ namespace SetupBusiness.Core
 				}
 			}
 
-			var ordered2 = from u in this.updateList.Updates.AsEnumerable()
+			var serviceUpdates = from u in this.updateList.Updates.AsEnumerable()
 						   where u.Family.Equals("AWS300", StringComparison.OrdinalIgnoreCase)
 						   orderby int.Parse(u.InstallOrder, CultureInfo.InvariantCulture) ascending
 						   select u;
 
-			bool bBack = true;
+			bool success = true;
 
-			foreach (UpdateList.UpdatesRow update in ordered2)
+			foreach (UpdateList.UpdatesRow update in serviceUpdates)
 			{
 				if (this.IsUpdateRequired(update, false))
 				{
 					if (!this.InstallServiceUpdate(installLocation, update))
 					{
-						bBack = false;
+						success = false;
 					}
 				}
 
@@ -618,7 +618,7 @@ namespace SetupBusiness.Core
 			}
 
 
-			return bBack;
+			return success;
 		}
 
 		public void InstallModuleUpdates(XElement modulesConfig, string installLocation)
@@ -833,7 +833,7 @@ namespace SetupBusiness.Core
 		{
 			const string InstallShieldParams = "-s -f1\"{0}\" -f2\"{1}\" /L{2} /deleter";
 
-			bool bBack;
+			bool success;
 			bool installRestartNeeded = this.RestartNeeded;
 
 			string moduleDesc = InstallationHelper.GetModuleDescription(update);
@@ -869,15 +869,15 @@ namespace SetupBusiness.Core
 			installRestartNeeded = this.RestartNeeded;
 			bool reboot = false;
 
-			bBack = InstallationHelper.ValidateInstallShieldDeploy(Path.Combine(unzipedFolder, "IS_setup.Log"), result, ref reboot, out errorMessage);
+			success = InstallationHelper.ValidateInstallShieldDeploy(Path.Combine(unzipedFolder, "IS_setup.Log"), result, ref reboot, out errorMessage);
 			// As in InstallUpdate, a service release that needs no reboot keeps a reboot asked for
 			// by an earlier one.
 			this.RestartNeeded |= reboot;
 
 			File.Delete(issFile);
 
-			this.Log.LogInstallEnd(bBack, !(installRestartNeeded == this.RestartNeeded), InstallationHelper.GetModuleDescription(update), errorMessage);
-			if (bBack)
+			this.Log.LogInstallEnd(success, !(installRestartNeeded == this.RestartNeeded), InstallationHelper.GetModuleDescription(update), errorMessage);
+			if (success)
 			{
 				this.InstallFinished.Invoke(
 						this,
@@ -902,7 +902,7 @@ namespace SetupBusiness.Core
 						});
 			}
 
-			return bBack;
+			return success;
 		}
 
 		private void Downloader_DownloadingStatus(string productID, string releaseID, string downloadID, int percentComplete, long bytesTransferred, long totalBytes)

@@ -62,9 +62,9 @@ namespace SetupBusiness.Core
         public static void CopySetupBusiness(string folder, string exename)
         {
             // An empty or nonexistent result makes this method a no-op.
-            string exeName = GetParentExe();
+            string parentExe = GetParentExe();
 
-            if (!string.IsNullOrEmpty(exeName) && File.Exists(exeName))
+            if (!string.IsNullOrEmpty(parentExe) && File.Exists(parentExe))
             {
                 string exelocation = Path.Combine(folder, exename);
 
@@ -72,7 +72,7 @@ namespace SetupBusiness.Core
                 // deleting it there would remove the file being copied. The comparison is an
                 // exact, case-sensitive string match, so a trailing separator or different casing
                 // counts as a different folder.
-                if (!Path.GetDirectoryName(exeName).Equals(folder))
+                if (!Path.GetDirectoryName(parentExe).Equals(folder))
                 {
                     // First delete the exe...
                     try
@@ -81,7 +81,7 @@ namespace SetupBusiness.Core
                         // target exists; a failure in either step is swallowed and leaves the
                         // target absent or unchanged.
                         File.Delete(exelocation);
-                        File.Copy(exeName, exelocation);
+                        File.Copy(parentExe, exelocation);
                     }
                     catch 
                     {
@@ -403,10 +403,10 @@ namespace SetupBusiness.Core
         {
             try
             {
-                FastZip fam = new FastZip();
+                FastZip fastZip = new FastZip();
                 // An empty file filter extracts every entry. Any failure, including a partial
                 // extraction, is reported only as an empty return.
-                fam.ExtractZip(updateFile, unzipFolder, string.Empty);
+                fastZip.ExtractZip(updateFile, unzipFolder, string.Empty);
 
                 return unzipFolder;
             }
@@ -515,17 +515,17 @@ namespace SetupBusiness.Core
         /// <summary>
         /// Validates the install shield deploy - for installshield package only
         /// </summary>
-        /// <param name="isLog">The is log.</param>
+        /// <param name="setupLog">The setup log.</param>
         /// <param name="ret">The ret.</param>
         /// <param name="restartNeeded">if set to <c>true</c> [restart needed].</param>
         /// <param name="error">The error.</param>
         /// <returns></returns>
-        public static bool ValidateInstallShieldDeploy(string isLog, long ret, ref bool restartNeeded, out string error)
+        public static bool ValidateInstallShieldDeploy(string setupLog, long ret, ref bool restartNeeded, out string error)
         {
             // An earlier true value is never reset to false here.
             if (!restartNeeded)
             {
-                restartNeeded = IsRestartNeeded(isLog, DeployHelper.WindowsTempFolder + @"Setup.Log");
+                restartNeeded = IsRestartNeeded(setupLog, DeployHelper.WindowsTempFolder + @"Setup.Log");
             }
 
             error = string.Empty;
@@ -534,7 +534,7 @@ namespace SetupBusiness.Core
 
             // The log's result code takes precedence over the process exit code; a missing log
             // counts as an error, with an empty message.
-            if (CheckForSetupErrors(out error, isLog))
+            if (CheckForSetupErrors(out error, setupLog))
             {
                 retVal = false;
             }
@@ -555,7 +555,7 @@ namespace SetupBusiness.Core
             // This path adds a backslash that the read above does not, and it uses different
             // casing; File.Delete does not throw when the file is missing.
             File.Delete(DeployHelper.WindowsTempFolder + @"\setup.Log");
-            File.Delete(isLog);
+            File.Delete(setupLog);
 
             return retVal;
         }

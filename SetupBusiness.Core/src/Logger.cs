@@ -75,20 +75,20 @@ namespace SetupBusiness.Core
         /// <param name="file">file root</param>
         public void WriteEventsToFile(String file)
         {
-            FileStream itmsfileStream = null;
+            FileStream eventsFileStream = null;
             try
             {
-                System.Xml.Serialization.XmlSerializer itmsXMLSerilizer = new System.Xml.Serialization.XmlSerializer(typeof(InstallEvents));
-                itmsfileStream = File.Create(file);
-                itmsXMLSerilizer.Serialize(itmsfileStream, this.StatusEvents);
+                System.Xml.Serialization.XmlSerializer eventsSerializer = new System.Xml.Serialization.XmlSerializer(typeof(InstallEvents));
+                eventsFileStream = File.Create(file);
+                eventsSerializer.Serialize(eventsFileStream, this.StatusEvents);
             }
             finally
             {
                 //This will always excute, whether the serialization succeeds or not.
-                if (itmsfileStream != null)
+                if (eventsFileStream != null)
                 {
-                    itmsfileStream.Close();
-                    itmsfileStream = null;
+                    eventsFileStream.Close();
+                    eventsFileStream = null;
                 }
             }
         }

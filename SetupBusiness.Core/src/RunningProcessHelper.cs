@@ -27,7 +27,7 @@ namespace SetupBusiness.Core
             // helper's argument.
             List<string> modulesToShutDown = modulesConfig.Descendants("shutdownApp").Select(x => x.Value).ToList();
            
-            Process proc2 = new Process
+            Process processHelper = new Process
             {
                 StartInfo =
                 {
@@ -41,15 +41,15 @@ namespace SetupBusiness.Core
                 }
             };
 
-            proc2.Start();
+            processHelper.Start();
             // Standard error is drained in the background, so the helper never blocks on it.
-            proc2.BeginErrorReadLine();
+            processHelper.BeginErrorReadLine();
 
             // Output is read fully before returning, and the helper's output is split on | to
             // match the input format.
-            string executables = proc2.StandardOutput.ReadToEnd();
-            proc2.WaitForExit();
-            proc2.Dispose();
+            string executables = processHelper.StandardOutput.ReadToEnd();
+            processHelper.WaitForExit();
+            processHelper.Dispose();
 
             // Empty output means no listed module is running.
             if (string.IsNullOrEmpty(executables))
@@ -73,7 +73,7 @@ namespace SetupBusiness.Core
 
             List<string> modulesToShutDown = modulesConfig.Descendants("shutdownApp").Select(x => x.Value).ToList();
            
-           Process proc2 = new Process
+           Process processHelper = new Process
             {
                 StartInfo =
                 {
@@ -89,7 +89,7 @@ namespace SetupBusiness.Core
 
             // The process is not waited on, so the kills may still be in progress when this
             // returns, and redirected output is never read.
-            proc2.Start();
+            processHelper.Start();
         }
     }
 }

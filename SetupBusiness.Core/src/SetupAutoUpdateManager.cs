@@ -234,19 +234,19 @@ namespace SetupBusiness.Core
         /// <summary>
         /// Copy the downloaded setup file to the root of the unziped setup
         /// </summary>
-        /// <param name="destinyExe"></param>
-        public static void CopyDownloadedSetup(string destinyExe)
+        /// <param name="destinationExe"></param>
+        public static void CopyDownloadedSetup(string destinationExe)
         {
             try
             {
                 var parentExecutable = InstallationHelper.GetParentExe();
                 if (!String.IsNullOrEmpty(parentExecutable))
                 {
-                    if (!Path.GetFileName(destinyExe).Equals(Path.GetFileName(parentExecutable), StringComparison.OrdinalIgnoreCase))
+                    if (!Path.GetFileName(destinationExe).Equals(Path.GetFileName(parentExecutable), StringComparison.OrdinalIgnoreCase))
                     {
-                        File.Delete(destinyExe);
+                        File.Delete(destinationExe);
                     }
-                    File.Copy(parentExecutable, Path.Combine(Path.GetDirectoryName(destinyExe)
+                    File.Copy(parentExecutable, Path.Combine(Path.GetDirectoryName(destinationExe)
                         , Path.GetFileName(parentExecutable)), true);
                 }
             }
