@@ -167,19 +167,19 @@ namespace SetupBusiness.Tests
                 try
                 {
                     Array.ForEach(names, n => vendor.DeleteValue(n, false));
-                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out string domain, out string login, out string password);
+                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersonationCredentials(out string domain, out string login, out string password);
                     Assert.Equal(new[] { "", "", "" }, new[] { domain, login, password });
 
                     SetupBusiness.Core.Helpers.EncryptionHelper.SetImpersonationCredentials("CORP", "svc.setup", "pa$$ wörd");
                     Assert.IsType<byte[]>(vendor.GetValue("SVC_Password"));
-                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out domain, out login, out password);
+                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersonationCredentials(out domain, out login, out password);
                     Assert.Equal(new[] { "CORP", "svc.setup", "pa$$ wörd" }, new[] { domain, login, password });
 
                     // A COM client asks for 005's interface by its IID and calls SaveEncryptedUser, its first method after IDispatch's.
                     var iid = new Guid("58795257-7B4B-40D6-9262-124E3471B768");
                     Assert.Equal(0, Marshal.QueryInterface(Marshal.GetIUnknownForObject(new Drarotro.Hesiod.Cryptography300.EncryptProtectedData300()), ref iid, out IntPtr com));
                     Assert.Equal(0, Marshal.GetDelegateForFunctionPointer<SaveThroughCom>(Marshal.ReadIntPtr(Marshal.ReadIntPtr(com), 7 * IntPtr.Size))(com, "COM", "svc.com", "pw"));
-                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out domain, out login, out password);
+                    SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersonationCredentials(out domain, out login, out password);
                     Assert.Equal(new[] { "COM", "svc.com", "pw" }, new[] { domain, login, password });
                 }
                 finally

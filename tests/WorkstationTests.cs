@@ -133,7 +133,7 @@ namespace SetupBusiness.Tests
             Assert.Equal(new[] { "ADM 10.0.2", "ERP 10.0.2" }, new[] { "ADM", "ERP" }.Select(a => File.ReadAllText(Path.Combine(local, "Apl", a + ".txt"))));
             Assert.Equal("10.0.2", InstallationHelper.GetAppVersion(family, "LE", "ERP"));
             Assert.Equal("EN", wizard.DccManager.apps.Value.ProductParameters.First(p => p.ParameterID == "INST_LANG").SelectedValue);
-            SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersionationCredentials(out string domain, out string login, out string password);
+            SetupBusiness.Core.Helpers.EncryptionHelper.GetImpersonationCredentials(out string domain, out string login, out string password);
             Assert.Equal(new[] { "DOMAIN", "installer", "Install2024!" }, new[] { domain, login, password });
             var core = new[] { SetupBusiness.Core.Properties.Resources.RES_AWSName, SetupBusiness.Core.Properties.Resources.RES_DCClientName };
             Assert.Equal(new[] { core[0] + " Reboot", core[1] + " Success", "ERP 100 Success", "ADM 100 Success" }, wizard.Log.StatusEvents.Events.Select(e => e.Entity + " " + e.EventType));

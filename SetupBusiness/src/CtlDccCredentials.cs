@@ -74,7 +74,7 @@ namespace SetupBusiness
             lblIntroCredentials.Font = new Font(BrandingConfig.BaseElementsFontName, BrandingConfig.BaseElementsFontSize, FontStyle.Bold);
             lblIntroCredentials.ForeColor = BrandingConfig.BaseElementsFontColor;
             
-            EncryptionHelper.GetImpersionationCredentials(out impersonationDomain, out impersonationUserName, out impersonationPassword);
+            EncryptionHelper.GetImpersonationCredentials(out impersonationDomain, out impersonationUserName, out impersonationPassword);
 
             if (!string.IsNullOrEmpty(impersonationDomain)
                 && !string.IsNullOrEmpty(impersonationUserName)

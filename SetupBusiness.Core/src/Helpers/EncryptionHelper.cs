@@ -17,7 +17,7 @@ namespace SetupBusiness.Core.Helpers
         /// <param name="domain">The domain of the user.</param>
         /// <param name="login">The login name of the user.</param>
         /// <param name="password">The password of the user.</param>
-        internal static void GetImpersionationCredentials(out string domain, out string login, out string password)
+        internal static void GetImpersonationCredentials(out string domain, out string login, out string password)
         {
             // Opened read-only under HKLM. If the key is absent, all three outputs stay empty.
             RegistryKey ixrirenKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Ixriren", false);
