@@ -772,7 +772,7 @@ namespace SetupBusiness.Core
 
 			// InstallType 0 adds Update to the install types on top of Internal. Any other value
 			// keeps Internal only.
-			if (this.InstallType == 0)
+			if (this.InstallType == Constants.InstallRede)
 			{
 				updateManager.InstallTypes.Add(InstallTypeEnum.Update);
 			}
@@ -978,7 +978,7 @@ namespace SetupBusiness.Core
 					}
 					};
 
-					if (this.InstallType == 0)
+					if (this.InstallType == Constants.InstallRede)
 					{
 						depManager.InstallTypes.Add(InstallTypeEnum.Update);
 					}
