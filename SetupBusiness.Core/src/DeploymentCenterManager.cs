@@ -526,7 +526,7 @@ namespace SetupBusiness.Core
 						}
 
 
-						if (!FileHelper.FileCheckSumIsOk(packageFilePath, update.FileCheckSum.ToString()))
+						if (!FileHelper.FileCheckSumIsOk(packageFilePath, update.FileCheckSum))
 						{
 							File.Delete(packageFilePath);
 							throw new InvalidOperationException(Resources.RES_CheckSumFailedAfterDownload);
