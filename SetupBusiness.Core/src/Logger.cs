@@ -27,7 +27,7 @@ namespace SetupBusiness.Core
         public Logger()
         {
             this.logContents = new StringBuilder();
-            this.LogEvent(global::SetupBusiness.Core.Properties.Resources.RES_LogInit);
+            this.LogEvent(Resources.RES_LogInit);
             this.StatusEvents = new InstallEvents();
         }
 
